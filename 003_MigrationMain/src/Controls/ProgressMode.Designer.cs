@@ -1,0 +1,8 @@
+namespace MigrationMain.Controls
+{
+    public enum ProgressMode
+    {
+        Incrementing,
+        Processing
+    }
+}

@@ -1,0 +1,40 @@
+using System.IO;
+using System.Runtime.Serialization.Json;
+using System.Text;
+using CyvaVio.Authenticator.Desktop.SecurityAndAuthServices;
+
+namespace CyvaVio.Authenticator.Desktop
+{
+    internal static class JsonSerializationHelper
+    {
+        internal static string JSONSerialize<T>(T obj)
+        {
+            using (MemoryStream ms = new MemoryStream())
+            {
+                DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(T));
+                ser.WriteObject(ms, obj);
+                // The stream is rewound so the reader starts at the written JSON instead of at its
+                // end.
+                ms.Position = 0;
+
+                using (StreamReader reader = new StreamReader(ms))
+                {
+                    return reader.ReadToEnd();
+                }
+            }
+        }
+
+        internal static T JSONDeserialize<T>(string jsonString)
+        {
+            T obj = default(T);
+
+            // The input is taken as UTF-8; a null string throws before any deserialization.
+            using (MemoryStream ms2 = new MemoryStream((Encoding.UTF8.GetBytes(jsonString))))
+            {
+                DataContractJsonSerializer ser2 = new DataContractJsonSerializer(typeof(T));
+                obj = (T)ser2.ReadObject(ms2);
+            }
+            return obj;
+        }
+    }
+}

@@ -1,0 +1,38 @@
+using System;
+using System.Management;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace CyvaVio.Authenticator.Desktop
+{
+    static class MachineGuid
+    {
+        public static Guid Get()
+        {
+            var guid = new Guid();
+            try
+            {
+                var managementClass = new ManagementObject("Win32_OperatingSystem=@");
+                // A missing serial makes GetBytes throw on null, so the catch returns the empty
+                // Guid.
+                guid = ToGuid(managementClass["SerialNumber"] as string);
+            }
+            catch (Exception)
+            {
+                // ignored
+            }
+            return guid;
+
+        }
+        static Guid ToGuid(string src)
+        {
+            byte[] bytes = Encoding.UTF8.GetBytes(src);
+            byte[] hashBytes = new SHA1CryptoServiceProvider().ComputeHash(bytes);
+
+            //128 Bit only!
+            Array.Resize(ref hashBytes, 16);
+            // SHA-1 gives 20 bytes; Guid needs exactly 16, so the last 4 are dropped.
+            return new Guid(hashBytes);
+        }
+    }
+}
