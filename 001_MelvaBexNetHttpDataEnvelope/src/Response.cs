@@ -207,4 +207,33 @@ namespace MelvaBex.Net.Http.DataEnvelope
             return new NotFoundErrorMessageResult(error, controller);
         }
     }
+
+    /// <summary>
+    /// A response envelope carrying the <see cref="Data"/> of a successful call.
+    /// </summary>
+    /// <typeparam name="T">The type of the wrapped object.</typeparam>
+    public class Response<T> : Response
+    {
+        /// <summary>
+        /// Initializes an empty <see cref="Response{T}"/> instance.
+        /// </summary>
+        public Response()
+        {
+        }
+
+        /// <summary>
+        /// Wraps the data of a response.
+        /// </summary>
+        /// <param name="data">The datatype based on type parameter <typeparamref name="T"/></param>
+        public Response(T data)
+        {
+            Data = data;
+        }
+
+        /// <summary>
+        /// Gets or sets the data.
+        /// </summary>
+        /// <value>The <see cref="T"/>.</value>
+        public T Data { get; set; }
+    }
 }

@@ -33,7 +33,7 @@ namespace FileCabinetExport.Common
             _comObject = null;
         }
 
-        public static object InvokeMethod(string method, object[] args)
+        public static object InvokeMethod(string method, params object[] args)
         {
             if (!IsRunning)
                 return null;

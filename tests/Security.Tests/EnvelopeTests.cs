@@ -1,0 +1,9 @@
+using Xunit;
+namespace Security.Tests
+{
+    public class EnvelopeTests
+    {
+        [Fact]
+        public void Placeholder() { Assert.True(true); }
+    }
+}
