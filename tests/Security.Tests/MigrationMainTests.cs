@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.Linq;
+using System.Windows.Forms;
 using MigrationMain;
 using MigrationMain.Common;
 using Xunit;
@@ -27,6 +28,45 @@ namespace Security.Tests
             }));
 
             Assert.Equal(new[] { "4", "2", "3", "1" }, accounts.Select(a => a.Id));
+        }
+
+        [Fact]
+        public void EventsHandlerKeepsTheSignInOutcome()
+        {
+            var events = new CiamEventsHandler();
+            Assert.False(events.LoginSuccess);
+            Assert.True(events.CanTerminateApplication());
+
+            events.LoginSucceeded("user", null);
+            events.UDSLongTokenUpdated("uds-1");
+            Assert.True(events.LoginSuccess);
+            Assert.Equal("uds-1", events.UDSLongToken);
+            Assert.False(events.CloseAppFlag);
+
+            events.TerminateApplication();
+            Assert.True(events.CloseAppFlag);
+        }
+
+        [Fact]
+        public void AControlWithAnErrorFailsItsContainers()
+        {
+            using (var form = new Form())
+            using (var errors = new ErrorProvider())
+            {
+                var panel = new Panel();
+                var name = new TextBox();
+                panel.Controls.Add(name);
+                form.Controls.Add(new TextBox());
+                form.Controls.Add(panel);
+                Assert.True(form.IsValid(errors));
+
+                errors.SetError(name, "required");
+                Assert.False(panel.IsValid(errors));
+                Assert.False(form.IsValid(errors));
+
+                errors.SetError(name, string.Empty);
+                Assert.True(form.IsValid(errors));
+            }
         }
     }
 }
