@@ -1,0 +1,286 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+using LorbeNix.Common;
+using LorbeNix.DomainModel;
+using LorbeNix.Dto;
+using LorbeNix.Dto.Authorization;
+using LorbeNix.Extension;
+using LorbeNix.Factory;
+using LorbeNix.Repository;
+using LorbeNix.Services;
+using Microsoft.Win32;
+using Xunit;
+
+namespace Security.Tests
+{
+    /// <summary>
+    /// LorbeNix's jobs through its own classes against the stand-in Solbenor server.
+    /// </summary>
+    [Collection("server")]
+    public class LorbeNixTests
+    {
+        private const string AnnId = "5b0c2c1e-0a11-4c55-9a01-000000000001";
+        private const string CaraId = "5b0c2c1e-0a11-4c55-9a01-000000000003";
+        private readonly SolbenorServerFixture fixture;
+        private readonly string domain;
+
+        public LorbeNixTests(SolbenorServerFixture fixture)
+        {
+            this.fixture = fixture;
+            domain = fixture.BaseUrl.TrimEnd('/');
+        }
+
+        [Fact]
+        public async Task SignInWithEmailAndPassword()
+        {
+            var ann = NewAuthService();
+            ann.InitializeAuthorizeUpload(null, null, new CredentialsModel("ann@alder.example", "Alder-Pass-1"));
+            Assert.True(await ann.Authorized());
+            Assert.Equal(HttpStatusCode.Created, ann.Auth.StatusCode);
+            Assert.Equal(AnnId, ann.Auth.UserId);
+            Assert.Equal("CO-100", ann.Auth.CompanyId);
+            Assert.Equal("C-ann-100", ann.Auth.ContactId);
+            Assert.False(string.IsNullOrEmpty(ann.LongToken));
+
+            var wrong = NewAuthService();
+            wrong.InitializeAuthorizeUpload(null, null, new CredentialsModel("ann@alder.example", "not-it"));
+            Assert.False(await wrong.Authorized());
+            Assert.Equal(HttpStatusCode.Unauthorized, wrong.Auth.StatusCode);
+            Assert.Contains("not correct", wrong.Auth.ErrorMsg);
+
+            // Two linked accounts: signed in, but not authorized until one is chosen.
+            var bob = NewAuthService();
+            bob.InitializeAuthorizeUpload(null, null, new CredentialsModel("bob@birch.example", "Birch-Pass-2"));
+            Assert.False(await bob.Authorized());
+            Assert.True(bob.Auth.NeedsAccountSelection);
+            Assert.Equal(new[] { "2001", "2002" }, bob.Auth.LinkedAccounts.Select(a => a.AccountId));
+            Assert.False(bob.Auth.LinkedAccounts[1].IsActive);
+            Assert.Null(bob.Auth.CompanyId);
+        }
+
+        [Fact]
+        public async Task SwitchToLinkedAccount()
+        {
+            var bob = NewAuthService();
+            bob.InitializeAuthorizeUpload(null, null, new CredentialsModel("bob@birch.example", "Birch-Pass-2"));
+            await bob.Authorized();
+            var chosen = bob.Auth.LinkedAccounts.Single(a => a.AccountId == "2002");
+            var firstToken = bob.Auth.LongToken;
+
+            var linked = NewAuthService();
+            linked.InitializeAuthorizeUpload(
+                new LinkedAccountCredentialsModel { LinkedAccountId = chosen.AccountId, CompanyId = chosen.CompanyId, ContactId = chosen.ContactId, UserId = "bob", LongToken = firstToken },
+                null,
+                null);
+            Assert.True(await linked.Authorized());
+            Assert.NotEqual(firstToken, linked.LongToken);
+            Assert.Equal("CO-100", linked.Auth.CompanyId);
+            Assert.True(linked.Auth.SolbenorOptions.Options[SolbenorOptions.OptionsType.IsLinkedAccount_]);
+
+            // The new session is in the chosen account's company.
+            var bindings = await new TaxSessionBindingsRepository().GetSessionBindingsData(new CustomHttpClientFactory(linked).CreateAuthHttp(TimeSpan.FromMinutes(1)), domain + "/api/security/v1/session-bindings", "test");
+            Assert.Equal("CO-100", bindings.ApplicationConfiguration.CompanyId);
+            Assert.Equal("C-bob-100", bindings.ApplicationConfiguration.ContactId);
+
+            var notLinked = NewAuthService();
+            notLinked.InitializeAuthorizeUpload(new LinkedAccountCredentialsModel { LinkedAccountId = "3001", LongToken = firstToken }, null, null);
+            Assert.False(await notLinked.Authorized());
+            Assert.Equal(HttpStatusCode.Forbidden, notLinked.Auth.StatusCode);
+        }
+
+        [Fact]
+        public async Task ImpersonateFirmAdmin()
+        {
+            var service = NewAuthService();
+            var admin = await service.GetImpersonateUserAttribute("F300");
+            Assert.Equal(CaraId, admin.UserId);
+            Assert.Equal("CO-300", admin.CompanyId);
+            Assert.Equal("C-cara-300", admin.ContactId);
+            Assert.Equal("CV-300", admin.ConversionId);
+            Assert.Equal("Cedar Accounts", admin.FirmName);
+
+            service.InitializeAuthorizeUpload(null, admin, null);
+            Assert.True(await service.Authorized());
+            Assert.Equal("F300", service.Auth.FirmId);
+            Assert.Equal("CV-300", service.Auth.ConversionId);
+            Assert.Equal(CaraId, await new AuthRepository().GetUserIdAsync(service.Auth, domain));
+
+            Assert.Null(await NewAuthService().GetImpersonateUserAttribute("F999"));
+
+            var repository = new AuthRepository();
+            var denied = await repository.GetAuthData(domain, new AuthRequestImpersonatedUser { UserId = CaraId, CompanyId = "CO-100", Id = "C-cara-300" }, "application/json", "test");
+            Assert.Equal(HttpStatusCode.Forbidden, denied.StatusCode);
+            Assert.Contains("has no contact", denied.ErrorMsg);
+            var missing = await new AuthRepository().GetAuthData(domain, new AuthRequestImpersonatedUser { UserId = CaraId }, "application/json", "test");
+            Assert.Equal(HttpStatusCode.BadRequest, missing.StatusCode);
+        }
+
+        [Fact]
+        public async Task SessionBindings()
+        {
+            var ann = await SignedInAnn();
+            var bindings = new TaxSessionBindingsDomainService(domain, new TaxSessionBindingsRepository(), new CustomHttpClientFactory(ann));
+            Assert.Equal(domain, await bindings.GetServicesFromBindingsDomainAsync(ServiceDomainConstants.MigrationOrchestratorServices));
+            Assert.Equal(domain, await bindings.GetServicesFromBindingsDomainAsync(ServiceDomainConstants.DocumentServices));
+            Assert.Null(await bindings.GetServicesFromBindingsDomainAsync());
+
+            // The repository keeps its first answer, whatever address it is asked next.
+            var repository = new TaxSessionBindingsRepository();
+            var client = new CustomHttpClientFactory(ann).CreateAuthHttp(TimeSpan.FromMinutes(1));
+            var first = await repository.GetSessionBindingsData(client, domain + "/api/security/v1/session-bindings", "test");
+            Assert.Same(first, await repository.GetSessionBindingsData(client, "http://127.0.0.1:1/nothing", "test"));
+
+            var localhost = "http://localhost:" + fixture.Server.Port;
+            var local = new TaxSessionBindingsDomainService(localhost, new TaxSessionBindingsRepository(), new CustomHttpClientFactory(ann));
+            Assert.Equal(localhost + "/api/tax", await local.GetServicesFromBindingsDomainAsync("TaxServices"));
+        }
+
+        [Fact]
+        public async Task DocumentsConstraints()
+        {
+            var constraints = await NewUploadService(await SignedInAnn()).GetConstraints();
+            Assert.True(constraints.MaxUploadSize > constraints.MinUploadSize);
+            Assert.Contains("pdf", constraints.UnconvertedTypes);
+            Assert.Equal(255u, constraints.MaxFileNameSize);
+        }
+
+        [Fact]
+        public async Task MigrationBatchUploadAndStatus()
+        {
+            var ann = await SignedInAnn();
+            var upload = NewUploadService(ann);
+            var options = ExportClientsToMigrationOptions.GetMigrationOptions(2);
+            var clients = new[] { new ClientInfo { ClientId = "17", ClientName = "Oak Farm", SourceEntityId = "{A1}" } };
+            EnsureProductName();
+            var first = await upload.CreateFcMigrationAsync(clients, ann.Auth, options[0]);
+            var last = await upload.CreateFcMigrationAsync(clients, ann.Auth, options[1]);
+            Assert.NotEqual(first.MigrationId, last.MigrationId);
+            Assert.Equal("CO-100", first.CompanyId);
+            Assert.Equal("FILECABINET", first.MigrationSource);
+            Assert.Equal("Created", first.MigrationStatus);
+            var stored = fixture.Server.StoredMigration(last.MigrationId);
+            Assert.Equal("end", (string)stored["metadata"]["batchSign"]);
+            Assert.True((bool)stored["metadata"]["sendEmail"]);
+            Assert.Equal(AnnId, (string)stored["metadata"]["melvabexUserId"]);
+            Assert.Equal("Oak Farm", (string)stored["payload"]["clientsInfo"][0]["ClientName"]);
+
+            var export = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "Export" + Guid.NewGuid().ToString("N")));
+            var client = export.CreateSubdirectory("{Oak}");
+            File.WriteAllText(Path.Combine(client.FullName, "a.txt"), "first file");
+            File.WriteAllText(Path.Combine(client.FullName, "b.txt"), "second");
+            var sent = await upload.UploadFolderAsync(false, client.FullName + Path.DirectorySeparatorChar, first.FileUploadRefLink, CancellationToken.None);
+            Assert.Equal(16, sent);
+            var arrived = Path.Combine(fixture.UploadFolder, first.MigrationId, export.Name + "_Oak");
+            Assert.Equal("first file", File.ReadAllText(Path.Combine(arrived, "a.txt")));
+            Assert.Equal("second", File.ReadAllText(Path.Combine(arrived, "b.txt")));
+
+            var empty = export.CreateSubdirectory("Empty");
+            Assert.Equal(0, await upload.UploadFolderAsync(false, empty.FullName + Path.DirectorySeparatorChar, last.FileUploadRefLink, CancellationToken.None));
+            Assert.False(Directory.Exists(Path.Combine(fixture.UploadFolder, last.MigrationId)));
+
+            await upload.SetStatusFcMigration(first.MigrationId, "Uploaded");
+            Assert.Equal("Uploaded", (string)fixture.Server.StoredMigration(first.MigrationId)["migrationStatus"]);
+            Assert.Equal("Created", (string)fixture.Server.StoredMigration(last.MigrationId)["migrationStatus"]);
+
+            // A recorded auth error ends a refused create at once.
+            var otherCompany = new AuthResponse { CompanyId = "CO-300", ErrorMsg = "signed in elsewhere" };
+            var refused = await Assert.ThrowsAsync<InvalidOperationException>(() => upload.CreateFcMigrationAsync(clients, otherCompany, options[0]));
+            Assert.Contains("signed in elsewhere", refused.Message);
+            export.Delete(true);
+        }
+
+        [Fact]
+        public void ClearSourceFolder()
+        {
+            var upload = NewUploadService(NewAuthService());
+            var exported = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "Exported" + Guid.NewGuid().ToString("N")));
+            File.WriteAllText(Path.Combine(exported.FullName, "client.dat"), "x");
+            upload.ClearSourceFolder(exported.FullName);
+            Assert.True(exported.Exists);
+
+            File.WriteAllText(Path.Combine(exported.FullName, "fcabexport.log"), "done");
+            upload.ClearSourceFolder(exported.FullName);
+            Assert.False(Directory.Exists(exported.FullName));
+        }
+
+        [Fact]
+        public async Task AuthHandlerRefreshesTokenAfter401()
+        {
+            var ann = await SignedInAnn();
+            ann.LongToken = "stale-token";
+            var client = new CustomHttpClientFactory(ann).CreateAuthHttp(TimeSpan.FromMinutes(1));
+            var response = await client.GetAsync(domain + "/v1/documents/constraints");
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.NotEqual("stale-token", ann.LongToken);
+
+            var wrong = NewAuthService();
+            wrong.InitializeAuthorizeUpload(null, null, new CredentialsModel("ann@alder.example", "not-it"));
+            var failing = new CustomHttpClientFactory(wrong).CreateAuthHttp(TimeSpan.FromMinutes(1));
+            var error = await Assert.ThrowsAsync<InvalidOperationException>(() => failing.GetAsync(domain + "/v1/documents/constraints"));
+            Assert.Contains("not correct", error.Message);
+        }
+
+        private TestAuthService NewAuthService()
+        {
+            return new TestAuthService(new SolbenorDomainService(domain), new AuthRepository());
+        }
+
+        private async Task<TestAuthService> SignedInAnn()
+        {
+            var ann = NewAuthService();
+            ann.InitializeAuthorizeUpload(null, null, new CredentialsModel("ann@alder.example", "Alder-Pass-1"));
+            Assert.True(await ann.Authorized());
+            return ann;
+        }
+
+        private TaxClientUploadService NewUploadService(IAuthService auth)
+        {
+            var factory = new CustomHttpClientFactory(auth);
+            return new TaxClientUploadService(
+                new TaxSessionBindingsDomainService(domain, new TaxSessionBindingsRepository(), factory),
+                new TaxClientUploadRepository(factory),
+                new ClientStorageService(new ClientStorageRepository(factory)));
+        }
+
+        /// <summary>
+        /// The migration's metadata reads Windows' product name; the registry stand-in gives it,
+        /// and without that stand-in it is written to a registry folder of this test run.
+        /// </summary>
+        private static void EnsureProductName()
+        {
+            if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
+            {
+                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "SecurityTestsRegistry"));
+            }
+
+            using (var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion"))
+            {
+                if (key.GetValue("ProductName") == null)
+                {
+                    key.SetValue("ProductName", "Windows 10 Pro");
+                }
+            }
+        }
+
+        /// <summary>
+        /// AuthService with its sign-in result visible.
+        /// </summary>
+        private class TestAuthService : AuthService
+        {
+            public TestAuthService(SolbenorDomainService domainService, IAuthRepository authRepository)
+                : base(domainService, authRepository)
+            {
+            }
+
+            public Task<bool> Authorized()
+            {
+                return SolbenorAuthorizedAsync();
+            }
+        }
+    }
+}
