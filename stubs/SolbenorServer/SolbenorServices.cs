@@ -225,7 +225,7 @@ namespace SolbenorServer
                     target[names.Last()] = operation["value"];
                 }
             }
-            catch (Exception ex) when (ex is Newtonsoft.Json.JsonException || ex is InvalidCastException)
+            catch (Exception ex) when (ex is Newtonsoft.Json.JsonException || ex is InvalidCastException || ex is InvalidOperationException)
             {
                 return Json(400, new { Message = "The body is not a JSON patch" });
             }
