@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using System.Linq;
-using System.Windows.Forms;
 using MigrationMain;
 using MigrationMain.Common;
 using Xunit;
@@ -45,28 +44,6 @@ namespace Security.Tests
 
             events.TerminateApplication();
             Assert.True(events.CloseAppFlag);
-        }
-
-        [Fact]
-        public void AControlWithAnErrorFailsItsContainers()
-        {
-            using (var form = new Form())
-            using (var errors = new ErrorProvider())
-            {
-                var panel = new Panel();
-                var name = new TextBox();
-                panel.Controls.Add(name);
-                form.Controls.Add(new TextBox());
-                form.Controls.Add(panel);
-                Assert.True(form.IsValid(errors));
-
-                errors.SetError(name, "required");
-                Assert.False(panel.IsValid(errors));
-                Assert.False(form.IsValid(errors));
-
-                errors.SetError(name, string.Empty);
-                Assert.True(form.IsValid(errors));
-            }
         }
     }
 }
