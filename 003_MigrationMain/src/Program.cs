@@ -172,7 +172,7 @@ namespace MigrationMain
                 {
                     ClientInfo clientInfo = new ClientInfo { ClientId = client.ClientId, ClientName = client.ClientName, SourceEntityId = client.ClientId };
                     ClientUploadProperty migration = Task.Run(() => uploadService.CreateFcMigrationAsync(new[] { clientInfo }, auth, options[i])).GetAwaiter().GetResult();
-                    Task.Run(() => uploadService.UploadFolderAsync(false, client.PathToExportedClient, migration.FileUploadRefLink, CancellationToken.None)).GetAwaiter().GetResult();
+                    Task.Run(() => uploadService.UploadFolderAsync(false, client.PathToExportedClient + Path.DirectorySeparatorChar, migration.FileUploadRefLink, CancellationToken.None)).GetAwaiter().GetResult();
                     Task.Run(() => uploadService.SetStatusFcMigration(migration.MigrationId, "Uploaded")).GetAwaiter().GetResult();
                     client.IsUploaded = true;
                     FileCabinetHelper.SendFcabMigrationStatus(client.ClientId, "Uploaded");
