@@ -112,21 +112,17 @@ namespace CyvaVio.Authenticator.Desktop
 
                 if (launchReason == LaunchReason.Logout)
                 {
-                    dialog.Shown += async (sender, e) => await RunLogoutWorkflow(dialog);
+                    dialog.Shown += (sender, e) => RunLogoutWorkflow(dialog);
                 }
 
-                dialog.SignInButton.Click += async (sender, e) =>
-                {
-                    done = await SignIn(dialog, launchReason, mfaOption);
-                };
+                dialog.SignInButton.Click += (sender, e) => SignIn(dialog, launchReason, mfaOption, () => done = true);
 
-                dialog.OfflineSignedIn += async (sender, e) =>
+                dialog.OfflineSignedIn += (sender, e) =>
                 {
                     done = true;
                     log.LogInfo("Signed in offline");
                     configure.Callback?.LoginSucceeded(userData.Get(Constants.UserKeyLastSuccessfulUsername), null);
-                    await Task.Delay(Constants.CloseDialogAfterLoginTimeout * 1000);
-                    dialog.Close();
+                    OnDialogAfter(dialog, Task.Delay(Constants.CloseDialogAfterLoginTimeout * 1000), dialog.Close);
                 };
 
                 dialog.FormClosing += (sender, e) =>
@@ -159,50 +155,65 @@ namespace CyvaVio.Authenticator.Desktop
 
         /// <summary>
         /// Runs the sign-in workflow in the dialog's browser control, or in the external browser
-        /// where its handler is registered, and keeps what it gives. True when signed in.
+        /// where its handler is registered, and keeps what it gives; signedIn is called on success.
         /// </summary>
-        private async Task<bool> SignIn(LoginDialog dialog, LaunchReason launchReason, bool mfaOption)
+        private void SignIn(LoginDialog dialog, LaunchReason launchReason, bool mfaOption, Action signedIn)
         {
             LoginDialogTransformer.UpdateDialog(dialog, DialogStatus.PendingAuthentication, false);
 
             SecurityServices securityServices = new SecurityServices(configure) { LaunchReason = launchReason };
             WebView2 webView = new BrowserHandlerRegistryChecker(configure).IsRegistryKeysAndBrowserHandlerFilePresent() ? null : dialog.WebView;
+            Auth0LoginWorkflow workflow = new Auth0LoginWorkflow(configure.Url, configure.firmId, mfaOption, securityServices, webView);
 
-            using (Auth0LoginWorkflow workflow = new Auth0LoginWorkflow(configure.Url, configure.firmId, mfaOption, securityServices, webView))
+            OnDialogAfter(dialog, workflow.ExecuteAsync(), () =>
             {
-                await workflow.ExecuteAsync();
-
-                if (!workflow.IsCompleted)
+                using (workflow)
                 {
-                    log.LogError("Sign in failed: " + workflow.ErrorMessage);
-                    dialog.ErrorMessage = workflow.ErrorMessage;
-                    LoginDialogTransformer.UpdateDialog(dialog, DialogStatus.AuthenticationError, configure.OfflineModeAllowed);
-                    return false;
+                    if (!workflow.IsCompleted)
+                    {
+                        log.LogError("Sign in failed: " + workflow.ErrorMessage);
+                        dialog.ErrorMessage = workflow.ErrorMessage;
+                        LoginDialogTransformer.UpdateDialog(dialog, DialogStatus.AuthenticationError, configure.OfflineModeAllowed);
+                        return;
+                    }
+
+                    configure.Auth0Tokens = workflow.Auth0Tokens;
+                    configure.UDSLongToken = workflow.UDSLongToken;
+                    jwtToken = workflow.JwtToken;
                 }
 
-                configure.Auth0Tokens = workflow.Auth0Tokens;
-                configure.UDSLongToken = workflow.UDSLongToken;
-                jwtToken = workflow.JwtToken;
-            }
+                string username = JwtClaim(Constants.JwtUidClaimProperty);
+                string email = JwtClaim("email");
+                log.LogInfo("Signed in as " + username);
 
-            string username = JwtClaim(Constants.JwtUidClaimProperty);
-            string email = JwtClaim("email");
-            log.LogInfo("Signed in as " + username);
+                if (!configure.IsUniqueTokenSet)
+                {
+                    singleSignOn.SaveLogin(username, email, jwtToken);
+                    userData.Set(Constants.UserKeyLastSuccessfulUsername, username);
+                }
 
-            if (!configure.IsUniqueTokenSet)
+                signedIn();
+                configure.Callback?.LoginSucceededWithJWT(username, null, jwtToken);
+                (configure.Callback as IEventsV2)?.UDSLongTokenUpdated(configure.UDSLongToken);
+                StartTimeouts();
+
+                LoginDialogTransformer.UpdateDialog(dialog, DialogStatus.AuthenticationSuccessful, false);
+                OnDialogAfter(dialog, Task.Delay(Constants.CloseDialogAfterLoginTimeout * 1000), dialog.Close);
+            });
+        }
+
+        /// <summary>
+        /// Runs action on the dialog's own thread once task has ended, unless the dialog is gone.
+        /// </summary>
+        private static void OnDialogAfter(LoginDialog dialog, Task task, Action action)
+        {
+            task.ContinueWith(t =>
             {
-                singleSignOn.SaveLogin(username, email, jwtToken);
-                userData.Set(Constants.UserKeyLastSuccessfulUsername, username);
-            }
-
-            configure.Callback?.LoginSucceededWithJWT(username, null, jwtToken);
-            (configure.Callback as IEventsV2)?.UDSLongTokenUpdated(configure.UDSLongToken);
-            StartTimeouts();
-
-            LoginDialogTransformer.UpdateDialog(dialog, DialogStatus.AuthenticationSuccessful, false);
-            await Task.Delay(Constants.CloseDialogAfterLoginTimeout * 1000);
-            dialog.Close();
-            return true;
+                if (!dialog.IsDisposed)
+                {
+                    dialog.BeginInvoke(action);
+                }
+            });
         }
 
         private string QuitQuestion()
@@ -431,20 +442,25 @@ namespace CyvaVio.Authenticator.Desktop
             ShowLoginDialog(LaunchReason.Logout, mfaOption: false);
         }
 
-        private async Task RunLogoutWorkflow(LoginDialog dialog)
+        private void RunLogoutWorkflow(LoginDialog dialog)
         {
             dialog.SignInButton.Enabled = false;
             SecurityServices securityServices = new SecurityServices(configure) { LaunchReason = LaunchReason.Logout };
-            using (Auth0LogoutWorkflow workflow = new Auth0LogoutWorkflow(configure.Url, Constants.DefaultSessionLogoutPath, configure.UDSLongToken, configure.Auth0Tokens?.RefreshToken, securityServices, dialog.WebView))
+            Auth0LogoutWorkflow workflow = new Auth0LogoutWorkflow(configure.Url, Constants.DefaultSessionLogoutPath, configure.UDSLongToken, configure.Auth0Tokens?.RefreshToken, securityServices, dialog.WebView);
+
+            OnDialogAfter(dialog, workflow.ExecuteAsync(), () =>
             {
-                await workflow.ExecuteAsync();
-                if (!workflow.IsCompleted)
+                using (workflow)
                 {
-                    log.LogError("Logout incomplete: " + workflow.ErrorMessage);
+                    if (!workflow.IsCompleted)
+                    {
+                        log.LogError("Logout incomplete: " + workflow.ErrorMessage);
+                    }
                 }
-            }
-            ClearTokens();
-            dialog.SignInButton.Enabled = true;
+                ClearTokens();
+                dialog.SignInButton.Enabled = true;
+                dialog.ActiveControl = dialog.SignInButton;
+            });
         }
 
         private void ClearTokens()
