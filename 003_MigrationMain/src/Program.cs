@@ -40,7 +40,7 @@ namespace MigrationMain
 
             try
             {
-                if (SignIn(new CiamEventsHandler()))
+                if (SignIn(new CiamEventsHandler(), ConfigurationManager.AppSettings["AuthenticatorUrl"]))
                 {
                     CiamAuthService authService = new CiamAuthService(new SolbenorDomainService(ConfigurationManager.AppSettings["SolbenorDomain"]), new AuthRepository());
                     AuthResponse auth = Authorize(authService, ChooseLinkedAccount);
@@ -62,9 +62,9 @@ namespace MigrationMain
         /// <summary>
         /// Runs the authenticator's sign-in; false when the user quit or did not sign in.
         /// </summary>
-        internal static bool SignIn(CiamEventsHandler events)
+        internal static bool SignIn(CiamEventsHandler events, string authenticatorUrl)
         {
-            Configure.Url = ConfigurationManager.AppSettings["AuthenticatorUrl"];
+            Configure.Url = authenticatorUrl;
             Configure.Callback = events;
             Configure.applicationName = "FileCabinet CS to Solbenor Migration";
             Configure.Run();

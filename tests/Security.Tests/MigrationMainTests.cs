@@ -1,5 +1,10 @@
 using System.ComponentModel;
 using System.Linq;
+using System.Threading.Tasks;
+using CyvaVio.Authenticator.Desktop;
+using LorbeNix.Dto.Authorization;
+using LorbeNix.Repository;
+using LorbeNix.Services;
 using MigrationMain;
 using MigrationMain.Common;
 using Xunit;
@@ -44,6 +49,43 @@ namespace Security.Tests
 
             events.TerminateApplication();
             Assert.True(events.CloseAppFlag);
+        }
+    }
+    [Collection("server")]
+    public class StartTests
+    {
+        private readonly SolbenorServerFixture server;
+
+        public StartTests(SolbenorServerFixture server)
+        {
+            this.server = server;
+        }
+
+        [Fact]
+        public void SignInHandsTheTokenTo004AndTheChosenAccountSignsIn()
+        {
+            server.Server.BrowserUser = "bob@birch.example";
+            Configure.firmId = "F200";
+            Configure.SkipSingleSignOn = true;
+            var events = new CiamEventsHandler();
+
+            Task<bool> signIn = Task.Run(() => Program.SignIn(events, server.BaseUrl));
+            AuthenticatorTests.SignInThroughDialog();
+            Assert.True(signIn.Result);
+
+            string offeredToken = null;
+            var authService = new CiamAuthService(new SolbenorDomainService("http://localhost:" + server.Server.Port), new AuthRepository());
+            AuthResponse auth = Program.Authorize(authService, offered =>
+            {
+                offeredToken = offered.LongToken;
+                Assert.Equal(new[] { "2001", "2002" }, offered.LinkedAccounts.Select(a => a.AccountId));
+                return new LinkedAccount(offered.LinkedAccounts[1], offered.UserId);
+            });
+
+            Assert.Equal(events.UDSLongToken, offeredToken);
+            Assert.Equal("CO-100", auth.CompanyId);
+            Assert.NotEqual(offeredToken, auth.LongToken);
+            Assert.Equal(auth.LongToken, authService.LongToken);
         }
     }
 }
