@@ -193,7 +193,13 @@ namespace SolbenorServer
                 }
             }
 
+            // A sign-in without a firm id is for the user's home account.
             var firmId = (string)body["firmId"];
+            if (string.IsNullOrEmpty(firmId))
+            {
+                firmId = grant.User.Accounts.FirstOrDefault(a => a.Home)?.FirmId;
+            }
+
             var account = grant.User.Accounts.FirstOrDefault(a => a.FirmId == firmId);
             if (data.FirmById(firmId) == null)
             {
