@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Windows.Forms;
 using CyvaVio.Authenticator.Desktop;
 using LorbeNix.Dto.Authorization;
 using LorbeNix.Repository;
@@ -50,7 +51,26 @@ namespace Security.Tests
             events.TerminateApplication();
             Assert.True(events.CloseAppFlag);
         }
+        [Fact]
+        public void AControlWithAnErrorFailsItsContainers()
+        {
+            // Mono's ErrorProvider adds a control to the parent of each control it is asked
+            // about, so only containers whose first child has an error are checked here.
+            using (var form = new Form())
+            using (var errors = new ErrorProvider())
+            {
+                var panel = new Panel();
+                var name = new Label();
+                panel.Controls.Add(name);
+                form.Controls.Add(panel);
+                errors.SetError(name, "required");
+
+                Assert.False(panel.IsValid(errors));
+                Assert.False(form.IsValid(errors));
+            }
+        }
     }
+
     [Collection("server")]
     public class StartTests
     {
