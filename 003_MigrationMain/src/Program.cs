@@ -42,11 +42,12 @@ namespace MigrationMain
             {
                 if (SignIn(new CiamEventsHandler(), ConfigurationManager.AppSettings["AuthenticatorUrl"]))
                 {
-                    CiamAuthService authService = new CiamAuthService(new SolbenorDomainService(ConfigurationManager.AppSettings["SolbenorDomain"]), new AuthRepository());
+                    string solbenorDomain = ConfigurationManager.AppSettings["SolbenorDomain"];
+                    CiamAuthService authService = new CiamAuthService(new SolbenorDomainService(solbenorDomain), new AuthRepository());
                     AuthResponse auth = Authorize(authService, ChooseLinkedAccount);
                     if (auth != null)
                     {
-                        Migrate(authService, auth);
+                        Migrate(solbenorDomain, authService, auth);
                     }
                 }
             }
@@ -127,7 +128,7 @@ namespace MigrationMain
         /// Exports each selected drawer that fits on the disk, then creates, uploads and marks a
         /// migration for each; the export folder is cleared at the end.
         /// </summary>
-        private static void Migrate(IAuthService authService, AuthResponse auth)
+        private static void Migrate(string solbenorDomain, IAuthService authService, AuthResponse auth)
         {
             FileCabinetExportService exportService = new FileCabinetExportService();
             List<ExportClient> clients = exportService.LaunchExportExe();
@@ -160,7 +161,7 @@ namespace MigrationMain
 
             ICustomHttpClientFactory httpClientFactory = new CustomHttpClientFactory(authService);
             IUploadService uploadService = new TaxClientUploadService(
-                new TaxSessionBindingsDomainService(ConfigurationManager.AppSettings["SolbenorDomain"], new TaxSessionBindingsRepository(), httpClientFactory),
+                new TaxSessionBindingsDomainService(solbenorDomain, new TaxSessionBindingsRepository(), httpClientFactory),
                 new TaxClientUploadRepository(httpClientFactory),
                 new ClientStorageService(new ClientStorageRepository(httpClientFactory)));
 

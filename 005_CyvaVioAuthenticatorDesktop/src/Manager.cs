@@ -303,12 +303,7 @@ namespace CyvaVio.Authenticator.Desktop
             {
                 try
                 {
-                    Auth0Tokens renewed = new SecurityServices(configure).RefreshAuth0Tokens(configure.Auth0Tokens.RefreshToken);
-                    if (string.IsNullOrEmpty(renewed.RefreshToken))
-                    {
-                        renewed.RefreshToken = configure.Auth0Tokens.RefreshToken;
-                    }
-                    configure.Auth0Tokens = renewed;
+                    configure.Auth0Tokens = new SecurityServices(configure).RefreshAuth0Tokens(configure.Auth0Tokens.RefreshToken);
                 }
                 catch (Exception ex)
                 {
@@ -445,8 +440,7 @@ namespace CyvaVio.Authenticator.Desktop
         private void RunLogoutWorkflow(LoginDialog dialog)
         {
             dialog.SignInButton.Enabled = false;
-            SecurityServices securityServices = new SecurityServices(configure) { LaunchReason = LaunchReason.Logout };
-            Auth0LogoutWorkflow workflow = new Auth0LogoutWorkflow(configure.Url, Constants.DefaultSessionLogoutPath, configure.UDSLongToken, configure.Auth0Tokens?.RefreshToken, securityServices, dialog.WebView);
+            Auth0LogoutWorkflow workflow = new Auth0LogoutWorkflow(configure.Url, Constants.DefaultSessionLogoutPath, configure.UDSLongToken, configure.Auth0Tokens?.RefreshToken, new SecurityServices(configure), dialog.WebView);
 
             OnDialogAfter(dialog, workflow.ExecuteAsync(), () =>
             {
