@@ -25,8 +25,8 @@ namespace Examples
             var service = new FileCabinetExportService();
             var clientFolder = new DirectoryInfo(args[0]);
             var client = new ExportClient { ClientId = clientFolder.Name, DrawerSizeInBytes = ulong.Parse(args[1]) };
-            bool hasSpace = service.CheckAvailableDiskSpaceForExport(clientFolder.Parent.FullName, client);
-            Console.WriteLine("CheckAvailableDiskSpaceForExport({0}, drawer of {1} bytes) = {2}", clientFolder.Parent.FullName, client.DrawerSizeInBytes, hasSpace);
+            bool lacksSpace = service.CheckAvailableDiskSpaceForExport(clientFolder.Parent.FullName, client);
+            Console.WriteLine("CheckAvailableDiskSpaceForExport({0}, drawer of {1} bytes) = {2}", clientFolder.Parent.FullName, client.DrawerSizeInBytes, lacksSpace);
 
             var file = new FileInfo(args[2]);
             Console.WriteLine("IsFileLocked({0}) = {1}", file.FullName, file.IsFileLocked());

@@ -86,6 +86,11 @@ namespace Examples
                 // The storage repository zips the files of the folder holding the path it is given.
                 long sent = await uploadService.UploadFolderAsync(false, clientFolders[i] + Path.DirectorySeparatorChar, migration.FileUploadRefLink, CancellationToken.None);
                 Console.WriteLine("  uploaded {0} bytes to {1}", sent, migration.FileUploadRefLink);
+                if (sent == 0)
+                {
+                    Console.WriteLine("  nothing was uploaded: {0} failed", client);
+                    continue;
+                }
 
                 await uploadService.SetStatusFcMigration(migration.MigrationId, "Uploaded");
                 Console.WriteLine("  status set to Uploaded");

@@ -11,6 +11,7 @@ using FileCabinetExport.Helpers;
 using FileCabinetExport.Services;
 using log4net;
 using log4net.Config;
+using LorbeNix.Common;
 using LorbeNix.DomainModel;
 using LorbeNix.Dto;
 using LorbeNix.Dto.Authorization;
@@ -143,14 +144,13 @@ namespace MigrationMain
             foreach (ExportClient client in clients)
             {
                 client.DrawerSizeInBytes = exportService.GetDrawerSizeInBytes(client.ClientId);
-                if (!exportService.CheckAvailableDiskSpaceForExport(exportLocation, client))
+                if (exportService.CheckAvailableDiskSpaceForExport(exportLocation, client))
                 {
                     continue;
                 }
 
                 if (exportService.ExportThisDrawer(client.ClientId))
                 {
-                    client.PathToExportedClient = Path.Combine(exportLocation, client.ClientId);
                     exported.Add(client);
                 }
                 else
@@ -173,7 +173,11 @@ namespace MigrationMain
                 {
                     ClientInfo clientInfo = new ClientInfo { ClientId = client.ClientId, ClientName = client.ClientName, SourceEntityId = client.ClientId };
                     ClientUploadProperty migration = Task.Run(() => uploadService.CreateFcMigrationAsync(new[] { clientInfo }, auth, options[i])).GetAwaiter().GetResult();
-                    Task.Run(() => uploadService.UploadFolderAsync(false, client.PathToExportedClient + Path.DirectorySeparatorChar, migration.FileUploadRefLink, CancellationToken.None)).GetAwaiter().GetResult();
+                    long sent = Task.Run(() => uploadService.UploadFolderAsync(false, client.PathToExportedClient + Path.DirectorySeparatorChar, migration.FileUploadRefLink, CancellationToken.None)).GetAwaiter().GetResult();
+                    if (sent == 0)
+                    {
+                        throw new SolbenorMigrateAppException("nothing was uploaded from " + client.PathToExportedClient);
+                    }
                     Task.Run(() => uploadService.SetStatusFcMigration(migration.MigrationId, "Uploaded")).GetAwaiter().GetResult();
                     client.IsUploaded = true;
                     FileCabinetHelper.SendFcabMigrationStatus(client.ClientId, "Uploaded");

@@ -133,8 +133,8 @@ namespace CyvaVio.Authenticator.Desktop
             {
                 // The non-short-circuit & is harmless here since both operands are plain bools;
                 // the logout clears the Auth0 session after any recorded error unless the browser
-                // could not be opened.
-                if (!string.IsNullOrEmpty(ErrorMessage) & isLogoutRequired)
+                // could not be opened or the workflow was cancelled.
+                if (!string.IsNullOrEmpty(ErrorMessage) & isLogoutRequired & !CancelTokenSrc.IsCancellationRequested)
                 {
                     try
                     {

@@ -74,12 +74,14 @@ namespace CyvaVio.Authenticator.Desktop
         }
 
         /// <summary>
-        /// Wait for the callback message from the embedded web view
+        /// Wait for the callback message from the embedded web view, until the workflow is
+        /// cancelled
         /// </summary>
         protected string WaitMessageFromWebViewBrowser(WebView2 webView, string auth0URL, string redirectUri, bool skipVisualization)
         {
+            CancelTokenSrc.Token.ThrowIfCancellationRequested();
             WebViewManager webViewManager = new WebViewManager(webView, "com.cyvavio.csdesktop");
-            return webViewManager.WaitMessageFromWebView(auth0URL, redirectUri, skipVisualization);
+            return webViewManager.WaitMessageFromWebView(auth0URL, redirectUri, skipVisualization, CancelTokenSrc.Token);
         }
 
         public static string ExtractParam(string src, string paramName)

@@ -67,7 +67,8 @@ namespace CyvaVio.Authenticator.Desktop
         }
 
         /// <summary>
-        /// A copy of every setting and token; later changes to either side do not reach the other.
+        /// A shallow copy: a setting or token later set on either side does not reach the other,
+        /// but both share the same Auth0Tokens and Callback objects until one is replaced.
         /// </summary>
         public ConfigurationBundle Clone()
         {

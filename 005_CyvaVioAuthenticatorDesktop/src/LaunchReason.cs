@@ -1,5 +1,3 @@
-using System;
-
 namespace CyvaVio.Authenticator.Desktop
 {
     /// <summary>
@@ -12,40 +10,5 @@ namespace CyvaVio.Authenticator.Desktop
         ForceLogin,
         Logout,
         AlternateAuthentication
-    }
-
-    [Flags]
-    public enum AlternateAuthenticationFlags
-    {
-        None = 0,
-        NoTimeoutBehavior = 1
-    }
-
-    /// <summary>
-    /// The running authentication that LaunchAlternateAuthentication returns.
-    /// </summary>
-    public interface IAlternateAuthenticationLifetime
-    {
-    }
-
-    public enum EnvironmentEnum
-    {
-        Ci,
-        Demo,
-        Qed,
-        Prod,
-        Unknown
-    }
-
-    internal enum DialogStatus
-    {
-        NotStarted,
-        PendingAuthentication,
-        PendingAuthenticationVO,
-        AuthenticationSuccessful,
-        AuthenticationError,
-        SignedOut,
-        SignedOutInactivity,
-        OfflineLogin
     }
 }

@@ -6,12 +6,12 @@ namespace CyvaVio.Authenticator.Desktop
     /// <summary>
     /// Writes the authenticator's messages through log4net. The last error is kept for
     /// Configure.GetLastError. Setting the environment variable CyvaVio.Authenticator.Desktop:Log
-    /// to ":trace" also sends every message to trace output.
+    /// to a value that includes ":trace" also sends every message to trace output.
     /// </summary>
     public class Log
     {
         private readonly ILog log;
-        private static readonly bool trace = Environment.GetEnvironmentVariable(Constants.EnvironmentVariableLog) == Constants.EnvironmentVariableLogValueTrace;
+        private static readonly bool trace = (Environment.GetEnvironmentVariable(Constants.EnvironmentVariableLog) ?? string.Empty).Contains(Constants.EnvironmentVariableLogValueTrace);
 
         public static string LastError { get; private set; } = string.Empty;
 

@@ -36,8 +36,6 @@ namespace CyvaVio.Authenticator.Desktop
         public LoginDialog()
         {
             InitializeComponent();
-
-            LoginDialogTransformer.UpdateDialog(this, DialogStatus.NotStarted, Configure.OfflineModeAllowed);
         }
 
         private void linkDetails_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
@@ -47,7 +45,7 @@ namespace CyvaVio.Authenticator.Desktop
 
         private void linkOfflineMode_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            using (var offlineDialog = new OfflinePasswordInputDialog(Configure.applicationName, Configure.firmId))
+            using (var offlineDialog = new OfflinePasswordInputDialog(Configure.applicationName ?? Constants.LoginDialog_Application_en_us, Configure.firmId))
             {
                 if (offlineDialog.ShowDialog(this) != DialogResult.OK)
                 {

@@ -22,6 +22,7 @@ namespace CyvaVio.Authenticator.Desktop
         readonly ConfigurationBundle configure;
         readonly UserData userData;
         readonly SingleSignOn singleSignOn;
+        readonly object dialogLock = new object();
 
         string jwtToken = string.Empty;
         DateTime lastActivityUtc;
@@ -77,20 +78,23 @@ namespace CyvaVio.Authenticator.Desktop
 
         /// <summary>
         /// Shows the dialog modally, on an STA thread of its own when the caller's thread is not
-        /// one, and returns once it has closed.
+        /// one, and returns once it has closed. One dialog is shown at a time; other callers wait.
         /// </summary>
         private void ShowLoginDialog(LaunchReason launchReason, bool mfaOption)
         {
-            if (Thread.CurrentThread.GetApartmentState() == ApartmentState.STA)
+            lock (dialogLock)
             {
-                RunLoginDialog(launchReason, mfaOption);
-                return;
-            }
+                if (Thread.CurrentThread.GetApartmentState() == ApartmentState.STA)
+                {
+                    RunLoginDialog(launchReason, mfaOption);
+                    return;
+                }
 
-            Thread thread = new Thread(() => RunLoginDialog(launchReason, mfaOption));
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            thread.Join();
+                Thread thread = new Thread(() => RunLoginDialog(launchReason, mfaOption));
+                thread.SetApartmentState(ApartmentState.STA);
+                thread.Start();
+                thread.Join();
+            }
         }
 
         private void RunLoginDialog(LaunchReason launchReason, bool mfaOption)
@@ -115,7 +119,13 @@ namespace CyvaVio.Authenticator.Desktop
                     dialog.Shown += (sender, e) => RunLogoutWorkflow(dialog);
                 }
 
-                dialog.SignInButton.Click += (sender, e) => SignIn(dialog, launchReason, mfaOption, () => done = true);
+                Auth0LoginWorkflow running = null;
+                dialog.SignInButton.Click += (sender, e) => running = SignIn(dialog, launchReason, mfaOption, () => done = true);
+                dialog.MessageLinkLabel.LinkClicked += (sender, e) =>
+                {
+                    running?.CancelTokenSrc.Cancel();
+                    running = SignIn(dialog, launchReason, mfaOption, () => done = true);
+                };
 
                 dialog.OfflineSignedIn += (sender, e) =>
                 {
@@ -156,8 +166,9 @@ namespace CyvaVio.Authenticator.Desktop
         /// <summary>
         /// Runs the sign-in workflow in the dialog's browser control, or in the external browser
         /// where its handler is registered, and keeps what it gives; signedIn is called on success.
+        /// A workflow cancelled by a newer sign-in leaves the dialog to that one.
         /// </summary>
-        private void SignIn(LoginDialog dialog, LaunchReason launchReason, bool mfaOption, Action signedIn)
+        private Auth0LoginWorkflow SignIn(LoginDialog dialog, LaunchReason launchReason, bool mfaOption, Action signedIn)
         {
             LoginDialogTransformer.UpdateDialog(dialog, DialogStatus.PendingAuthentication, false);
 
@@ -169,6 +180,11 @@ namespace CyvaVio.Authenticator.Desktop
             {
                 using (workflow)
                 {
+                    if (workflow.CancelTokenSrc.IsCancellationRequested)
+                    {
+                        return;
+                    }
+
                     if (!workflow.IsCompleted)
                     {
                         log.LogError("Sign in failed: " + workflow.ErrorMessage);
@@ -200,6 +216,7 @@ namespace CyvaVio.Authenticator.Desktop
                 LoginDialogTransformer.UpdateDialog(dialog, DialogStatus.AuthenticationSuccessful, false);
                 OnDialogAfter(dialog, Task.Delay(Constants.CloseDialogAfterLoginTimeout * 1000), dialog.Close);
             });
+            return workflow;
         }
 
         /// <summary>
@@ -267,7 +284,14 @@ namespace CyvaVio.Authenticator.Desktop
                     return false;
                 }
 
-                Run(LaunchReason.InitialLogin);
+                lock (dialogLock)
+                {
+                    // A dialog that was open meanwhile, a timeout's for one, may have signed in.
+                    if (!IsSignedIn)
+                    {
+                        Run(LaunchReason.InitialLogin);
+                    }
+                }
 
                 if (!IsSignedIn)
                 {

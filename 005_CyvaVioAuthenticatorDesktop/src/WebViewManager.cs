@@ -25,17 +25,18 @@ namespace CyvaVio.Authenticator.Desktop
         public WebViewManager(WebView2 webView, string scheme)
         {
             _webView = webView ?? throw new ArgumentNullException(nameof(webView));
-            _scheme = scheme ?? Constants.DefaultRedirectCustomUriScheme;
+            _scheme = scheme;
         }
 
         /// <summary>
         /// Navigates to url and returns the whole address that the page sends the control to at
         /// redirectUri (its code and state included). With skipVisualization the control stays
         /// hidden; otherwise it is shown while the page is there. After Configure's
-        /// OnlineTimeoutSeconds, or when the control cannot navigate, the result is empty.
-        /// Must not be called on the control's own thread, which it waits for.
+        /// OnlineTimeoutSeconds, when the control cannot navigate, or once cancelToken is
+        /// cancelled, the result is empty. Must not be called on the control's own thread, which
+        /// it waits for.
         /// </summary>
-        public string WaitMessageFromWebView(string url, string redirectUri, bool skipVisualization)
+        public string WaitMessageFromWebView(string url, string redirectUri, bool skipVisualization, CancellationToken cancelToken)
         {
             string message = string.Empty;
 
@@ -87,7 +88,7 @@ namespace CyvaVio.Authenticator.Desktop
             });
 
             TimeSpan timeout = TimeSpan.FromSeconds(Math.Max(1, Configure.OnlineTimeoutSeconds));
-            if (!received.Wait(timeout))
+            if (WaitHandle.WaitAny(new[] { received.WaitHandle, cancelToken.WaitHandle }, timeout) == WaitHandle.WaitTimeout)
             {
                 log.LogError(string.Format("No redirect to {0} within {1} seconds", redirectUri, timeout.TotalSeconds));
             }

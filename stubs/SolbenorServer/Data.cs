@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace SolbenorServer
 {
@@ -69,7 +70,7 @@ namespace SolbenorServer
     }
 
     /// <summary>
-    /// A firm, its company and the email of its admin user.
+    /// A firm, its company, the email of its admin user and its documents constraints.
     /// </summary>
     public class Firm
     {
@@ -78,6 +79,7 @@ namespace SolbenorServer
         public string CompanyName { get; set; }
         public string ConversionId { get; set; }
         public string AdminEmail { get; set; }
+        public JObject Constraints { get; set; }
     }
 
     /// <summary>

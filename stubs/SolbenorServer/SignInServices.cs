@@ -243,7 +243,8 @@ namespace SolbenorServer
         private Reply CheckJwt(HttpListenerRequest request)
         {
             var claims = ReadJwt(TokenOf(request, "Bearer"));
-            return claims != null && (string)claims["firm"] == request.QueryString["firmId"]
+            var firmId = request.QueryString["firmId"];
+            return claims != null && (firmId == null || (string)claims["firm"] == firmId)
                 ? Json(200, new { valid = true })
                 : Json(401, new { message = "The JWT is not valid for this firm" });
         }

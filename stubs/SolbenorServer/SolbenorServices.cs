@@ -139,21 +139,13 @@ namespace SolbenorServer
 
         private Reply Constraints(HttpListenerRequest request)
         {
-            if (SessionOf(request) == null)
+            var session = SessionOf(request);
+            if (session == null)
             {
                 return Json(401, new { Message = "The session is not live" });
             }
 
-            return Json(200, new
-            {
-                Data = new
-                {
-                    MaxUploadSize = 100 * 1024 * 1024, MaxConvertedSize = 25 * 1024 * 1024, MinUploadSize = 1,
-                    ConvertedTypes = new[] { "doc", "docx", "xls", "xlsx", "txt", "rtf", "jpg", "png", "tif" },
-                    UnconvertedTypes = new[] { "pdf", "zip", "msg" },
-                    MaxFileNameSize = 255, MinFileNameSize = 1, MaxFolderNameSize = 255, MinFolderNameSize = 1,
-                },
-            });
+            return Json(200, new { Data = session.Firm?.Constraints });
         }
 
         /// <summary>

@@ -1,5 +1,7 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -15,13 +17,12 @@ namespace Security.Tests
     public class RecordingEvents : IEventsV2
     {
         public string Username { get; private set; }
-        public string Jwt { get; private set; }
         public string UDSLongToken { get; private set; }
         public void LoginDialogOpening() { }
         public void LoginDialogClosed() { }
         public void UPValidatedNoPersist(string username, string password) { }
         public void LoginSucceeded(string username, object loginData) { Username = username; }
-        public void LoginSucceededWithJWT(string username, object loginData, string jwt) { Username = username; Jwt = jwt; }
+        public void LoginSucceededWithJWT(string username, object loginData, string jwt) { Username = username; }
         public void UDSLongTokenUpdated(string token) { UDSLongToken = token; }
         public bool CanTerminateApplication() { return false; }
         public void TerminateApplication() { }
@@ -159,11 +160,78 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void MfaEscalationNeedsAFactor()
+        {
+            server.Server.BrowserUser = "cara@cedar.example";
+            var cara = new Manager(Bundle("F300"));
+            Task<string> elevated = Task.Run(() => cara.GetSolbenorToken(isElevatedOperation: true, silent: false));
+            SignInThroughDialog();
+            SignInThroughDialog();
+            Assert.True(elevated.Wait(30000));
+            Assert.True(cara.ValidateSolbenorToken(elevated.Result));
+
+            server.Server.BrowserUser = "ann@alder.example";
+            var ann = new Manager(Bundle("F100"));
+            Task<string> refused = Task.Run(() => ann.GetSolbenorToken(isElevatedOperation: true, silent: false));
+            SignInThroughDialog();
+            Assert.True(refused.Wait(30000));
+            Assert.Equal(string.Empty, refused.Result);
+        }
+
+        [Fact]
+        public void AlternateAuthenticationSignsTheBundleIn()
+        {
+            ConfigurationBundle bundle = Bundle("F100");
+            Assert.Throws<ArgumentOutOfRangeException>(() => AlternateAuthenticationInstance.LaunchAlternateAuthentication(bundle, AlternateAuthenticationFlags.None, LaunchReason.Logout));
+
+            Task<IAlternateAuthenticationLifetime> launch = Task.Run(() => AlternateAuthenticationInstance.LaunchAlternateAuthentication(bundle, AlternateAuthenticationFlags.NoTimeoutBehavior, LaunchReason.AlternateAuthentication));
+            SignInThroughDialog();
+            Assert.True(launch.Wait(30000));
+            Assert.True(((Manager)launch.Result).ValidateSolbenorToken(bundle.UDSLongToken));
+            Assert.True(bundle.SuppressTimeout);
+        }
+
+        [Fact]
+        public void SingleSignOnHandsOverThroughTheEnvironmentUntamperedAndInTime()
+        {
+            const string variable = "CyvaVio.Authenticator.Desktop:SingleSignOn:Persisted";
+            ConfigurationBundle bundle = Bundle("F100");
+            var manager = new Manager(bundle);
+            Task run = Task.Run(() => manager.Run(LaunchReason.InitialLogin));
+            SignInThroughDialog();
+            Assert.True(run.Wait(30000));
+
+            // The reading side: another process of this user, here with this process's keys gone.
+            string usernameKey = "activelogin-username:" + Process.GetCurrentProcess().Id;
+            var userData = new UserData();
+            bundle.SkipSingleSignOn = false;
+            var reader = new SingleSignOn(userData, bundle);
+            Func<string, string> inherit = persisted =>
+            {
+                reader.RemoveThisSingleSignOnKey();
+                Environment.SetEnvironmentVariable(variable, persisted);
+                reader.IsAlreadyAuthenticated(out _, out _, out _);
+                return userData.Get(usernameKey);
+            };
+
+            manager.EnvVarPersistSingleSignOn(60000);
+            string handed = Environment.GetEnvironmentVariable(variable);
+            Assert.False(string.IsNullOrEmpty(handed));
+            string tampered = Convert.ToBase64String(Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(Convert.FromBase64String(handed)).Replace(AnnId, "someone-else")));
+            manager.EnvVarPersistSingleSignOn(1);
+            Thread.Sleep(50);
+            string expired = Environment.GetEnvironmentVariable(variable);
+
+            Assert.Equal(AnnId, inherit(handed));
+            Assert.True(string.IsNullOrEmpty(Environment.GetEnvironmentVariable(variable)));
+            Assert.Equal(string.Empty, inherit(tampered));
+            Assert.Equal(string.Empty, inherit(expired));
+        }
+
+        [Fact]
         public void SettingsRules()
         {
             Assert.Equal("csdesktop", new ConfigurationBundle { Region = "US" }.ServiceProvider);
-            Assert.Equal("dtdesktop", new ConfigurationBundle { Region = "CA" }.ServiceProvider);
-            Assert.Equal("ukdesktop", new ConfigurationBundle { Region = "UK" }.ServiceProvider);
             Assert.Equal(EnvironmentEnum.Qed, Manager.GetEnvironmentViaUrl("https://qed.login-service.example/"));
             Assert.False(Manager.IsNonProdEnvironment(Manager.GetEnvironmentViaUrl("https://login-service.example/")));
             Assert.True(Manager.IsNonProdEnvironment(Manager.GetEnvironmentViaUrl(server.BaseUrl)));

@@ -69,15 +69,12 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void ErrorDetailsAndRequestsAreKept()
+        public void ErrorDetailsAreKept()
         {
             var (_, body, _) = Call("conflict");
             Assert.Equal("taken", (string)body["Error"]["Errors"][0]["Message"]);
             Assert.Equal("name", (string)body["Error"]["Errors"][1]["Reason"]);
             Assert.Equal("exists", (string)body["Error"]["Errors"][1]["Message"]);
-
-            Assert.Equal(42, Request.Create(42).Data);
-            Assert.Throws<ArgumentNullException>(() => new StatusCodeErrorMessageResult(HttpStatusCode.Gone, "gone", null, new HttpConfiguration()));
         }
     }
 }

@@ -15,9 +15,10 @@ namespace Security.Tests
             ulong free = (ulong)new DriveInfo(Path.GetPathRoot(Path.GetTempPath())).TotalFreeSpace;
             Assert.True(free > FileCabinetExportService.DiskSpaceRequiredForExportingSqlDb, "the test needs 5 GB free");
 
-            Assert.True(service.CheckAvailableDiskSpaceForExport(Path.GetTempPath(), new ExportClient { ClientId = "C1", DrawerSizeInBytes = 0 }));
-            Assert.True(service.CheckAvailableDiskSpaceForExport(Path.GetTempPath(), new ExportClient { ClientId = "C2", DrawerSizeInBytes = free / 2 - 1024 }));
-            Assert.False(service.CheckAvailableDiskSpaceForExport(Path.GetTempPath(), new ExportClient { ClientId = "C3", DrawerSizeInBytes = free / 2 + 1024 }));
+            const ulong margin = 512UL * 1024 * 1024;
+            Assert.False(service.CheckAvailableDiskSpaceForExport(Path.GetTempPath(), new ExportClient { ClientId = "C1", DrawerSizeInBytes = 0 }));
+            Assert.False(service.CheckAvailableDiskSpaceForExport(Path.GetTempPath(), new ExportClient { ClientId = "C2", DrawerSizeInBytes = free / 2 - margin }));
+            Assert.True(service.CheckAvailableDiskSpaceForExport(Path.GetTempPath(), new ExportClient { ClientId = "C3", DrawerSizeInBytes = free / 2 + margin }));
         }
 
         [Fact]

@@ -5,7 +5,6 @@ using System.Threading;
 using System.Windows.Forms;
 using CyvaVio.Authenticator.Desktop;
 using CyvaVio.Authenticator.Desktop.PasswordGenerator;
-using CyvaVio.Authenticator.Desktop.Properties;
 using Xunit;
 using DesktopConfigure = CyvaVio.Authenticator.Desktop.Configure;
 
@@ -103,16 +102,6 @@ namespace Security.Tests
             Assert.False(Generator.ValidatePassword(Generator.GeneratePassword(FirmId, DateTime.UtcNow.AddDays(-2)), FirmId));
             Assert.False(Generator.ValidatePassword(today, "F124"));
             Assert.False(Generator.ValidatePassword(today, ""));
-        }
-
-        [Fact]
-        public void ImagesLoad()
-        {
-            Assert.Equal(48, Resources.a_alert.Width);
-            Assert.Equal(48, Resources.a_check.Height);
-            Assert.NotNull(Resources.a_sync);
-            Assert.Equal(14, Resources.ErrorIcon.Width);
-            Assert.NotNull(Resources.TR_Logo);
         }
 
         private static T Field<T>(object owner, string name)

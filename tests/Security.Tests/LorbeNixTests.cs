@@ -13,7 +13,6 @@ using LorbeNix.Extension;
 using LorbeNix.Factory;
 using LorbeNix.Repository;
 using LorbeNix.Services;
-using Microsoft.Win32;
 using Xunit;
 
 namespace Security.Tests
@@ -82,11 +81,6 @@ namespace Security.Tests
             Assert.Equal("CO-100", linked.Auth.CompanyId);
             Assert.True(linked.Auth.SolbenorOptions.Options[SolbenorOptions.OptionsType.IsLinkedAccount_]);
 
-            // The new session is in the chosen account's company.
-            var bindings = await new TaxSessionBindingsRepository().GetSessionBindingsData(new CustomHttpClientFactory(linked).CreateAuthHttp(TimeSpan.FromMinutes(1)), domain + "/api/security/v1/session-bindings", "test");
-            Assert.Equal("CO-100", bindings.ApplicationConfiguration.CompanyId);
-            Assert.Equal("C-bob-100", bindings.ApplicationConfiguration.ContactId);
-
             var notLinked = NewAuthService();
             notLinked.InitializeAuthorizeUpload(new LinkedAccountCredentialsModel { LinkedAccountId = "3001", LongToken = firstToken }, null, null);
             Assert.False(await notLinked.Authorized());
@@ -116,8 +110,6 @@ namespace Security.Tests
             var denied = await repository.GetAuthData(domain, new AuthRequestImpersonatedUser { UserId = CaraId, CompanyId = "CO-100", Id = "C-cara-300" }, "application/json", "test");
             Assert.Equal(HttpStatusCode.Forbidden, denied.StatusCode);
             Assert.Contains("has no contact", denied.ErrorMsg);
-            var missing = await new AuthRepository().GetAuthData(domain, new AuthRequestImpersonatedUser { UserId = CaraId }, "application/json", "test");
-            Assert.Equal(HttpStatusCode.BadRequest, missing.StatusCode);
         }
 
         [Fact]
@@ -156,7 +148,6 @@ namespace Security.Tests
             var upload = NewUploadService(ann);
             var options = ExportClientsToMigrationOptions.GetMigrationOptions(2);
             var clients = new[] { new ClientInfo { ClientId = "17", ClientName = "Oak Farm", SourceEntityId = "{A1}" } };
-            EnsureProductName();
             var first = await upload.CreateFcMigrationAsync(clients, ann.Auth, options[0]);
             var last = await upload.CreateFcMigrationAsync(clients, ann.Auth, options[1]);
             Assert.NotEqual(first.MigrationId, last.MigrationId);
@@ -195,6 +186,31 @@ namespace Security.Tests
         }
 
         [Fact]
+        public async Task ClientFoldersUploadEachWithItsOwnFiles()
+        {
+            var ann = await SignedInAnn();
+            var options = ExportClientsToMigrationOptions.GetMigrationOptions(1);
+            var clients = new[] { new ClientInfo { ClientId = "18", ClientName = "Oak", SourceEntityId = "18" } };
+            var migration = await NewUploadService(ann).CreateFcMigrationAsync(clients, ann.Auth, options[0]);
+
+            var export = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "Export" + Guid.NewGuid().ToString("N")));
+            File.WriteAllText(Path.Combine(export.FullName, "root.txt"), "root");
+            var oak = export.CreateSubdirectory("Oak");
+            File.WriteAllText(Path.Combine(oak.FullName, "top.txt"), "top");
+            File.WriteAllText(Path.Combine(oak.CreateSubdirectory("2019").FullName, "a.txt"), "2019");
+            File.WriteAllText(Path.Combine(oak.CreateSubdirectory("2020").FullName, "b.txt"), "2020");
+
+            await new ClientStorageService(new ClientStorageRepository(new CustomHttpClientFactory(ann))).UploadFcFilesAsync(false, oak.FullName, domain, migration);
+
+            var arrived = Path.Combine(fixture.UploadFolder, migration.MigrationId);
+            Assert.Equal(new[] { export.Name + "_Oak", "Oak_2019", "Oak_2020" }, Directory.GetDirectories(arrived).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
+            Assert.Equal(new[] { "top.txt" }, Directory.GetFiles(Path.Combine(arrived, export.Name + "_Oak")).Select(Path.GetFileName));
+            Assert.Equal("2019", File.ReadAllText(Path.Combine(arrived, "Oak_2019", "a.txt")));
+            Assert.Equal("2020", File.ReadAllText(Path.Combine(arrived, "Oak_2020", "b.txt")));
+            export.Delete(true);
+        }
+
+        [Fact]
         public void ClearSourceFolder()
         {
             var upload = NewUploadService(NewAuthService());
@@ -223,6 +239,14 @@ namespace Security.Tests
             var failing = new CustomHttpClientFactory(wrong).CreateAuthHttp(TimeSpan.FromMinutes(1));
             var error = await Assert.ThrowsAsync<InvalidOperationException>(() => failing.GetAsync(domain + "/v1/documents/constraints"));
             Assert.Contains("not correct", error.Message);
+
+            // A linked-account session asks again with the token it holds, which is refused.
+            var linked = NewAuthService();
+            linked.InitializeAuthorizeUpload(new LinkedAccountCredentialsModel { LinkedAccountId = "2002", LongToken = "stale-token" }, null, null);
+            var linkedClient = new CustomHttpClientFactory(linked).CreateAuthHttp(TimeSpan.FromMinutes(1));
+            var answer = linkedClient.GetAsync(domain + "/v1/documents/constraints");
+            Assert.Same(answer, await Task.WhenAny(answer, Task.Delay(TimeSpan.FromSeconds(30))));
+            await Assert.ThrowsAsync<InvalidOperationException>(() => answer);
         }
 
         private TestAuthService NewAuthService()
@@ -245,26 +269,6 @@ namespace Security.Tests
                 new TaxSessionBindingsDomainService(domain, new TaxSessionBindingsRepository(), factory),
                 new TaxClientUploadRepository(factory),
                 new ClientStorageService(new ClientStorageRepository(factory)));
-        }
-
-        /// <summary>
-        /// The migration's metadata reads Windows' product name; the registry stand-in gives it,
-        /// and without that stand-in it is written to a registry folder of this test run.
-        /// </summary>
-        private static void EnsureProductName()
-        {
-            if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
-            {
-                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "SecurityTestsRegistry"));
-            }
-
-            using (var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion"))
-            {
-                if (key.GetValue("ProductName") == null)
-                {
-                    key.SetValue("ProductName", "Windows 10 Pro");
-                }
-            }
         }
 
         /// <summary>

@@ -36,21 +36,24 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void EventsHandlerKeepsTheSignInOutcome()
+        public void AHeaderSortReordersTheRowsBothWays()
         {
-            var events = new CiamEventsHandler();
-            Assert.False(events.LoginSuccess);
-            Assert.True(events.CanTerminateApplication());
+            var accounts = new SortableBindingCollection<LinkedAccount>(new[]
+            {
+                new LinkedAccount { Id = "1", Nickname = "b" },
+                new LinkedAccount { Id = "2", Nickname = "c" },
+                new LinkedAccount { Id = "3", Nickname = "a" },
+            });
+            IBindingList list = accounts;
+            PropertyDescriptor nickname = accounts.GetProperties["Nickname"];
 
-            events.LoginSucceeded("user", null);
-            events.UDSLongTokenUpdated("uds-1");
-            Assert.True(events.LoginSuccess);
-            Assert.Equal("uds-1", events.UDSLongToken);
-            Assert.False(events.CloseAppFlag);
+            list.ApplySort(nickname, ListSortDirection.Ascending);
+            Assert.Equal(new[] { "3", "1", "2" }, accounts.Select(a => a.Id));
 
-            events.TerminateApplication();
-            Assert.True(events.CloseAppFlag);
+            list.ApplySort(nickname, ListSortDirection.Descending);
+            Assert.Equal(new[] { "2", "1", "3" }, accounts.Select(a => a.Id));
         }
+
         [Fact]
         public void AControlWithAnErrorFailsItsContainers()
         {

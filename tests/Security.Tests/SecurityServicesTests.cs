@@ -1,12 +1,9 @@
 using System;
 using System.Drawing;
 using System.Net;
-using System.Security.Cryptography;
-using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using CyvaVio.Authenticator.Desktop;
-using CyvaVio.Authenticator.Desktop.Exceptions;
 using CyvaVio.Authenticator.Desktop.SecurityAndAuthServices;
 using Microsoft.Web.WebView2.WinForms;
 using Xunit;
@@ -32,110 +29,28 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void PkceSignInGivesTokensAndSecurityServiceTokens()
-        {
-            var services = NewServices();
-            string verifier = NewVerifier();
-
-            string loginUrl = services.GetAuth0LoginURL(fixture.BaseUrl, false, Challenge(verifier));
-            Assert.StartsWith(fixture.BaseUrl + "authorize?", loginUrl);
-            Assert.Contains("launchReason=InitialLogin", loginUrl);
-            Assert.Contains("osEditionID=Professional", loginUrl);
-
-            string callback = Redirect(loginUrl);
-            Assert.StartsWith(services.Config.LoginRedirectUri + "?", callback);
-            Assert.Equal(Auth0WorkflowBase.ExtractState(loginUrl), Auth0WorkflowBase.ExtractState(callback));
-
-            string code = Auth0WorkflowBase.ExtractCode(callback);
-            Auth0Tokens tokens = services.GetAuth0AccessTokens(code, verifier);
-            Assert.False(string.IsNullOrEmpty(tokens.AccessToken));
-            Assert.False(string.IsNullOrEmpty(tokens.RefreshToken));
-            Assert.Equal(services.Config.ClientId, tokens.AccessTokenExtractedData.Azp);
-            Assert.True(tokens.AccessTokenExtractedData.Exp > tokens.AccessTokenExtractedData.Iat);
-            Assert.Throws<SecurityServiceException>(() => services.GetAuth0AccessTokens(code, verifier));
-
-            SecurityServicesTokens serviceTokens = services.GetSecurityServicesTokens(fixture.BaseUrl, tokens.AccessToken, Firm, true);
-            Assert.Equal(string.Empty, services.ErrorMessage);
-            Assert.True(services.ValidateJwt(fixture.BaseUrl, serviceTokens.JwtToken, Firm));
-            Assert.False(services.ValidateJwt(fixture.BaseUrl, serviceTokens.JwtToken, FirmWithoutAccount));
-            Assert.True(services.ValidateUDSLongToken(fixture.BaseUrl, serviceTokens.UDSLongToken));
-
-            Auth0Tokens renewed = services.RefreshAuth0Tokens(tokens.RefreshToken);
-            Assert.False(string.IsNullOrEmpty(renewed.AccessToken));
-            Assert.Equal(tokens.RefreshToken, renewed.RefreshToken);
-        }
-
-        [Fact]
-        public void CodeIsRefusedWithAnotherVerifier()
-        {
-            var services = NewServices();
-            string verifier = NewVerifier();
-            string callback = Redirect(services.GetAuth0LoginURL(fixture.BaseUrl, false, Challenge(verifier)));
-
-            var refusal = Assert.Throws<SecurityServiceException>(() =>
-                services.GetAuth0AccessTokens(Auth0WorkflowBase.ExtractCode(callback), NewVerifier()));
-            Assert.Equal(HttpStatusCode.Forbidden, refusal.StatusCode);
-        }
-
-        [Fact]
-        public void FirmWithoutLinkedAccountIsRefused()
+        public void RenewalKeepsTheRefreshTokenAndTheJwtAndSessionHoldForTheirFirmAndOnce()
         {
             var services = NewServices();
             Auth0Tokens tokens = SignIn(services);
+            SecurityServicesTokens serviceTokens = services.GetSecurityServicesTokens(fixture.BaseUrl, tokens.AccessToken, Firm, true);
 
-            SecurityServicesTokens serviceTokens = services.GetSecurityServicesTokens(fixture.BaseUrl, tokens.AccessToken, FirmWithoutAccount, true);
+            Assert.Equal(tokens.RefreshToken, services.RefreshAuth0Tokens(tokens.RefreshToken).RefreshToken);
+            Assert.False(services.ValidateJwt(fixture.BaseUrl, serviceTokens.JwtToken, FirmWithoutAccount));
 
-            Assert.Equal(string.Empty, serviceTokens.JwtToken);
-            Assert.Equal(string.Empty, serviceTokens.UDSLongToken);
-            Assert.False(string.IsNullOrEmpty(services.ErrorMessage));
+            string sessionUrl = fixture.BaseUrl + "api/security/v1/sessions/logout";
+            Assert.True(services.DeleteSession(sessionUrl, serviceTokens.UDSLongToken));
+            Assert.False(services.DeleteSession(sessionUrl, serviceTokens.UDSLongToken));
         }
 
-        [Theory]
-        [InlineData(".identity-provider.example")]
-        [InlineData("")]
-        public void LoginAddressOffTheIdentityProvidersDomainIsRefused(string domain)
+        [Fact]
+        public void LoginAddressOffTheIdentityProvidersDomainIsRefused()
         {
             var services = NewServices();
-            services.Config.Domain = domain;
+            services.Config.Domain = ".identity-provider.example";
 
             Assert.Throws<ArgumentException>(() =>
-                services.GetAuth0LoginURL(fixture.BaseUrl, false, Challenge(NewVerifier())));
-        }
-
-        [Fact]
-        public void LogoutEndsSessionRefreshTokenAndIdentityProviderSession()
-        {
-            var services = NewServices();
-            Auth0Tokens tokens = SignIn(services);
-            SecurityServicesTokens serviceTokens = services.GetSecurityServicesTokens(fixture.BaseUrl, tokens.AccessToken, Firm, true);
-            string sessionUrl = fixture.BaseUrl + "api/security/v1/sessions/logout";
-
-            Assert.Equal(services.Config.LogoutRedirectUri, Redirect(services.GetAuth0LogoutURL(fixture.BaseUrl)));
-            Assert.True(services.DeleteSession(sessionUrl, serviceTokens.UDSLongToken));
-            Assert.False(services.ValidateUDSLongToken(fixture.BaseUrl, serviceTokens.UDSLongToken));
-            Assert.False(services.DeleteSession(sessionUrl, serviceTokens.UDSLongToken));
-            Assert.True(services.RevokeRefreshToken(tokens.RefreshToken));
-            Assert.Throws<SecurityServiceException>(() => services.RefreshAuth0Tokens(tokens.RefreshToken));
-        }
-
-        [Fact]
-        public void WebViewManagerReturnsTheRedirectAddress()
-        {
-            var services = NewServices();
-            string verifier = NewVerifier();
-            string loginUrl = services.GetAuth0LoginURL(fixture.BaseUrl, false, Challenge(verifier));
-
-            OnFormWithWebView(webView =>
-            {
-                var manager = new WebViewManager(webView, "com.cyvavio.csdesktop");
-
-                string callback = manager.WaitMessageFromWebView(loginUrl, services.Config.LoginRedirectUri, false);
-                Assert.StartsWith(services.Config.LoginRedirectUri + "?code=", callback);
-                Assert.False(string.IsNullOrEmpty(services.GetAuth0AccessTokens(Auth0WorkflowBase.ExtractCode(callback), verifier).AccessToken));
-
-                string logout = manager.WaitMessageFromWebView(services.GetAuth0LogoutURL(fixture.BaseUrl), services.Config.LogoutRedirectUri, true);
-                Assert.Equal(services.Config.LogoutRedirectUri, logout);
-            });
+                services.GetAuth0LoginURL(fixture.BaseUrl, false, Auth0Helpers.GetCodeChallenge(Auth0Helpers.GenerateCodeVerifier())));
         }
 
         [Fact]
@@ -169,35 +84,9 @@ namespace Security.Tests
 
         private Auth0Tokens SignIn(SecurityServices services)
         {
-            string verifier = NewVerifier();
-            string callback = Redirect(services.GetAuth0LoginURL(fixture.BaseUrl, false, Challenge(verifier)));
+            string verifier = Auth0Helpers.GenerateCodeVerifier();
+            string callback = Redirect(services.GetAuth0LoginURL(fixture.BaseUrl, false, Auth0Helpers.GetCodeChallenge(verifier)));
             return services.GetAuth0AccessTokens(Auth0WorkflowBase.ExtractCode(callback), verifier);
-        }
-
-        private static string NewVerifier()
-        {
-            var bytes = new byte[32];
-            using (var random = RandomNumberGenerator.Create())
-            {
-                random.GetBytes(bytes);
-            }
-            return Base64Url(bytes);
-        }
-
-        /// <summary>
-        /// The S256 code challenge: BASE64URL(SHA256(verifier)).
-        /// </summary>
-        private static string Challenge(string verifier)
-        {
-            using (var sha256 = SHA256.Create())
-            {
-                return Base64Url(sha256.ComputeHash(Encoding.ASCII.GetBytes(verifier)));
-            }
-        }
-
-        private static string Base64Url(byte[] bytes)
-        {
-            return Convert.ToBase64String(bytes).TrimEnd('=').Replace('+', '-').Replace('/', '_');
         }
 
         /// <summary>

@@ -80,13 +80,14 @@ namespace MigrationMain.Common
         }
 
         /// <summary>
-        /// Single-column sorts only record the property and direction; the items are not reordered
-        /// here.
+        /// Single-column sorts record the property and direction and sort through ApplySort with
+        /// that one description.
         /// </summary>
         protected override void ApplySortCore(PropertyDescriptor prop, ListSortDirection direction)
         {
             propertyDescriptor = prop;
             listSortDirection = direction;
+            ApplySort(new ListSortDescriptionCollection(new[] { new ListSortDescription(prop, direction) }));
         }
         #endregion
 

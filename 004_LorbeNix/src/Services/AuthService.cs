@@ -247,9 +247,11 @@ namespace LorbeNix.Services
                     }
                     else if (!string.IsNullOrEmpty(this.linkedAccountId))
                     {
+                        // The held token is read directly: GetTokenAsync calls this while it
+                        // holds the throttle that the LongToken getter waits on.
                         this.auth = await this.GetAuthorizationAsync(
                             this.linkedAccountId,
-                            this.LongToken,
+                            this.auth.LongToken,
                             this.Domain.RedirectDomain);
                     }
                     else

@@ -47,12 +47,14 @@ namespace LorbeNix.Services
             folderPaths.Add(pathToExportLocation);
 
             // Uploads run one after another and each is awaited, so a folder's upload finishes
-            // before the next starts; the byte counts returned are ignored.
+            // before the next starts; the byte counts returned are ignored. The repository zips
+            // the folder holding the path it is given, so each folder is handed on with a trailing
+            // separator.
             foreach (var pathFolder in folderPaths)
             {
                 await this.storageRepository.UploadFcDirectoryAsync(
                     onlyfiles,
-                    pathFolder,
+                    pathFolder + Path.DirectorySeparatorChar,
                     migrationServicesDomain,
                     clientResponse.FileUploadRefLink,
                     default(CancellationToken));

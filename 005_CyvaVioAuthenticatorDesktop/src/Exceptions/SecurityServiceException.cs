@@ -1,5 +1,4 @@
 using System;
-using System.Net;
 
 namespace CyvaVio.Authenticator.Desktop.Exceptions
 {
@@ -9,12 +8,7 @@ namespace CyvaVio.Authenticator.Desktop.Exceptions
     [Serializable]
     public class SecurityServiceException : Exception
     {
-        public HttpStatusCode StatusCode { get; }
-
-        public SecurityServiceException(string message, HttpStatusCode statusCode) : base(message)
-        {
-            StatusCode = statusCode;
-        }
+        public SecurityServiceException(string message) : base(message) { }
 
         public SecurityServiceException(string message, Exception inner) : base(message, inner) { }
     }

@@ -127,7 +127,7 @@ namespace CyvaVio.Authenticator.Desktop.SecurityAndAuthServices
             string authorizeUrl = ReadString(reply.Body, "authorizeUrl");
             if (string.IsNullOrEmpty(authorizeUrl))
             {
-                throw new SecurityServiceException("The security service returned no sign-in address", reply.StatusCode);
+                throw new SecurityServiceException("The security service returned no sign-in address");
             }
 
             _urlBuilder.SetVolatileQueryParameter(Constants.QueryParameterLaunchReason, LaunchReason.ToString());
@@ -279,8 +279,7 @@ namespace CyvaVio.Authenticator.Desktop.SecurityAndAuthServices
             if (!reply.IsSuccess)
             {
                 throw new SecurityServiceException(
-                    string.Format("The security service configuration could not be read: {0} {1}", (int)reply.StatusCode, reply.Body),
-                    reply.StatusCode);
+                    string.Format("The security service configuration could not be read: {0} {1}", (int)reply.StatusCode, reply.Body));
             }
             return JsonSerializationHelper.JSONDeserialize<SecurityServiceConfig>(reply.Body);
         }
@@ -302,8 +301,7 @@ namespace CyvaVio.Authenticator.Desktop.SecurityAndAuthServices
                 string description = ReadString(reply.Body, "error_description");
                 ErrorMessage = string.IsNullOrEmpty(description) ? ReadString(reply.Body, "error") : description;
                 throw new SecurityServiceException(
-                    string.Format("The identity provider refused the token request ({0}): {1}", (int)reply.StatusCode, ErrorMessage),
-                    reply.StatusCode);
+                    string.Format("The identity provider refused the token request ({0}): {1}", (int)reply.StatusCode, ErrorMessage));
             }
 
             Auth0Tokens tokens = JsonSerializationHelper.JSONDeserialize<Auth0Tokens>(reply.Body);
@@ -347,8 +345,7 @@ namespace CyvaVio.Authenticator.Desktop.SecurityAndAuthServices
             if (status < 400 || status > 499)
             {
                 throw new SecurityServiceException(
-                    string.Format("Unexpected reply from {0}: {1} {2}", reply.Url, status, reply.Body),
-                    reply.StatusCode);
+                    string.Format("Unexpected reply from {0}: {1} {2}", reply.Url, status, reply.Body));
             }
 
             string message = ReadString(reply.Body, "message");

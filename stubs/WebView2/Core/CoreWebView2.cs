@@ -10,7 +10,7 @@ using System.Threading;
 namespace Microsoft.Web.WebView2.Core
 {
     /// <summary>
-    /// The browser behind the control: navigation, its address and its navigation events.
+    /// The browser behind the control: navigation and its navigation events.
     /// </summary>
     public class CoreWebView2
     {
@@ -20,7 +20,6 @@ namespace Microsoft.Web.WebView2.Core
         private readonly Action<Action> _dispatch;
         private readonly CookieContainer _cookies = new CookieContainer();
         private long _navigationId;
-        private string _source = "about:blank";
 
         /// <summary>
         /// Events are raised through dispatch, which runs them on the control's thread.
@@ -33,11 +32,6 @@ namespace Microsoft.Web.WebView2.Core
         public event EventHandler<CoreWebView2NavigationStartingEventArgs> NavigationStarting;
 
         public event EventHandler<CoreWebView2NavigationCompletedEventArgs> NavigationCompleted;
-
-        /// <summary>
-        /// The address of the page shown last.
-        /// </summary>
-        public string Source => _source;
 
         /// <summary>
         /// Starts a navigation and returns at once; a newer navigation silences an older one.
@@ -63,13 +57,12 @@ namespace Microsoft.Web.WebView2.Core
         {
             try
             {
-                bool isRedirected = false;
                 for (int hop = 0; hop <= MaxRedirects; hop++)
                 {
-                    var starting = new CoreWebView2NavigationStartingEventArgs(uri, isRedirected, id);
+                    var starting = new CoreWebView2NavigationStartingEventArgs(uri);
                     if (!Raise(id, () => NavigationStarting?.Invoke(this, starting)) || starting.Cancel)
                     {
-                        Complete(id, false, 0);
+                        Complete(id);
                         return;
                     }
 
@@ -77,7 +70,7 @@ namespace Microsoft.Web.WebView2.Core
                         (address.Scheme != Uri.UriSchemeHttp && address.Scheme != Uri.UriSchemeHttps))
                     {
                         // No page behind an address in another scheme.
-                        Complete(id, false, 0);
+                        Complete(id);
                         return;
                     }
 
@@ -86,22 +79,17 @@ namespace Microsoft.Web.WebView2.Core
                     {
                         // An absolute Location is passed on as the server wrote it.
                         uri = Uri.TryCreate(location, UriKind.Absolute, out Uri absolute) ? location : new Uri(address, location).AbsoluteUri;
-                        isRedirected = true;
                         continue;
                     }
 
-                    if (IsCurrent(id))
-                    {
-                        _source = uri;
-                    }
-                    Complete(id, status >= 200 && status <= 299, status);
+                    Complete(id);
                     return;
                 }
-                Complete(id, false, 0);
+                Complete(id);
             }
             catch (Exception)
             {
-                Complete(id, false, 0);
+                Complete(id);
             }
         }
 
@@ -139,9 +127,9 @@ namespace Microsoft.Web.WebView2.Core
             }
         }
 
-        private void Complete(ulong id, bool isSuccess, int httpStatusCode)
+        private void Complete(ulong id)
         {
-            var completed = new CoreWebView2NavigationCompletedEventArgs(isSuccess, httpStatusCode, id);
+            var completed = new CoreWebView2NavigationCompletedEventArgs();
             Raise(id, () => NavigationCompleted?.Invoke(this, completed));
         }
 

@@ -1,5 +1,5 @@
-// Stand-in for the WebView2 control on this machine: the event arguments of its navigation events
-// and of its initialization, with the members of the real ones that the code reads.
+// Stand-in for the WebView2 control on this machine: the event arguments of its navigation events,
+// with the members of the real ones that the code reads.
 using System;
 
 namespace Microsoft.Web.WebView2.Core
@@ -9,20 +9,14 @@ namespace Microsoft.Web.WebView2.Core
     /// </summary>
     public class CoreWebView2NavigationStartingEventArgs : EventArgs
     {
-        internal CoreWebView2NavigationStartingEventArgs(string uri, bool isRedirected, ulong navigationId)
+        internal CoreWebView2NavigationStartingEventArgs(string uri)
         {
             Uri = uri;
-            IsRedirected = isRedirected;
-            NavigationId = navigationId;
         }
 
         public string Uri { get; }
 
         public bool Cancel { get; set; }
-
-        public bool IsRedirected { get; }
-
-        public ulong NavigationId { get; }
     }
 
     /// <summary>
@@ -30,33 +24,9 @@ namespace Microsoft.Web.WebView2.Core
     /// </summary>
     public class CoreWebView2NavigationCompletedEventArgs : EventArgs
     {
-        internal CoreWebView2NavigationCompletedEventArgs(bool isSuccess, int httpStatusCode, ulong navigationId)
+        internal CoreWebView2NavigationCompletedEventArgs()
         {
-            IsSuccess = isSuccess;
-            HttpStatusCode = httpStatusCode;
-            NavigationId = navigationId;
         }
-
-        public bool IsSuccess { get; }
-
-        public int HttpStatusCode { get; }
-
-        public ulong NavigationId { get; }
-    }
-
-    /// <summary>
-    /// The end of the control's initialization.
-    /// </summary>
-    public class CoreWebView2InitializationCompletedEventArgs : EventArgs
-    {
-        public CoreWebView2InitializationCompletedEventArgs(Exception ex = null)
-        {
-            InitializationException = ex;
-        }
-
-        public bool IsSuccess => InitializationException == null;
-
-        public Exception InitializationException { get; }
     }
 
     /// <summary>
@@ -65,16 +35,6 @@ namespace Microsoft.Web.WebView2.Core
     public sealed class CoreWebView2Environment
     {
         private CoreWebView2Environment()
-        {
-        }
-    }
-
-    /// <summary>
-    /// Options for the browser behind one control; the stand-in takes null.
-    /// </summary>
-    public class CoreWebView2ControllerOptions
-    {
-        private CoreWebView2ControllerOptions()
         {
         }
     }

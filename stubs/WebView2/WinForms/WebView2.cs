@@ -1,6 +1,7 @@
 // Stand-in for the WebView2 control on this machine: the real one needs Windows' Edge runtime.
 // It shows an empty area and navigates through the stand-in CoreWebView2, which requests each
-// address over HTTP and raises the navigation events that the control passes on.
+// address over HTTP and raises the navigation events that the control passes on. It holds only
+// the members that the code and its Designer use.
 using System;
 using System.ComponentModel;
 using System.Drawing;
@@ -11,19 +12,15 @@ using Microsoft.Web.WebView2.Core;
 namespace Microsoft.Web.WebView2.WinForms
 {
     /// <summary>
-    /// The browser control: its CoreWebView2 is made by EnsureCoreWebView2Async (or by setting
-    /// Source), and its events are raised on the control's thread.
+    /// The browser control: its CoreWebView2 is made by EnsureCoreWebView2Async, and its events
+    /// are raised on the control's thread.
     /// </summary>
     public class WebView2 : Control, ISupportInitialize
     {
-        private Uri _source;
-
         public WebView2()
         {
             BackColor = Color.White;
         }
-
-        public event EventHandler<CoreWebView2InitializationCompletedEventArgs> CoreWebView2InitializationCompleted;
 
         public event EventHandler<CoreWebView2NavigationStartingEventArgs> NavigationStarting;
 
@@ -34,23 +31,6 @@ namespace Microsoft.Web.WebView2.WinForms
         /// </summary>
         [Browsable(false)]
         public CoreWebView2 CoreWebView2 { get; private set; }
-
-        /// <summary>
-        /// The address shown; setting it initializes the control when needed and navigates.
-        /// </summary>
-        public Uri Source
-        {
-            get
-            {
-                return CoreWebView2 != null && Uri.TryCreate(CoreWebView2.Source, UriKind.Absolute, out Uri shown) ? shown : _source;
-            }
-            set
-            {
-                _source = value ?? throw new ArgumentNullException(nameof(value));
-                EnsureCoreWebView2Async(null);
-                CoreWebView2.Navigate(value.AbsoluteUri);
-            }
-        }
 
         public Color DefaultBackgroundColor
         {
@@ -70,19 +50,13 @@ namespace Microsoft.Web.WebView2.WinForms
 
         public double ZoomFactor { get; set; } = 1.0;
 
-        public Task EnsureCoreWebView2Async(CoreWebView2Environment environment)
-        {
-            return EnsureCoreWebView2Async(environment, null);
-        }
-
-        public Task EnsureCoreWebView2Async(CoreWebView2Environment environment = null, CoreWebView2ControllerOptions controllerOptions = null)
+        public Task EnsureCoreWebView2Async(CoreWebView2Environment environment = null)
         {
             if (CoreWebView2 == null)
             {
                 CoreWebView2 = new CoreWebView2(OnControlThread);
                 CoreWebView2.NavigationStarting += (sender, e) => NavigationStarting?.Invoke(this, e);
                 CoreWebView2.NavigationCompleted += (sender, e) => NavigationCompleted?.Invoke(this, e);
-                CoreWebView2InitializationCompleted?.Invoke(this, new CoreWebView2InitializationCompletedEventArgs(null));
             }
             return Task.FromResult(true);
         }

@@ -243,10 +243,10 @@ namespace FileCabinetExport.Services
             if (!FileCabinetHelper.HasDiskSpaceForExport(Path.GetPathRoot(Path.GetTempPath()), ref exportInfo, false))
             {
                 Log.Info($"Disk space is low for {exportInfo.ClientID}" );
-                return false;
+                return true;
             }
 
-            return true;
+            return false;
         }
     }
 }

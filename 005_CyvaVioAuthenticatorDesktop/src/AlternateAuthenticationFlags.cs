@@ -1,0 +1,11 @@
+using System;
+
+namespace CyvaVio.Authenticator.Desktop
+{
+    [Flags]
+    public enum AlternateAuthenticationFlags
+    {
+        None = 0,
+        NoTimeoutBehavior = 1
+    }
+}

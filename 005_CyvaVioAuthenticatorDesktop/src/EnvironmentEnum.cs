@@ -1,0 +1,11 @@
+namespace CyvaVio.Authenticator.Desktop
+{
+    public enum EnvironmentEnum
+    {
+        Ci,
+        Demo,
+        Qed,
+        Prod,
+        Unknown
+    }
+}
