@@ -182,10 +182,10 @@ namespace CyvaVio.Authenticator.Desktop
 				bool responding = false;
 				try
 				{
-					Process p = Process.GetProcessById(processId);
 					// A process without a main window counts as not responding, as does one that
 					// has exited or cannot be queried.
-					responding = p != null && p.MainWindowHandle != IntPtr.Zero && p.Responding;
+					using (Process p = Process.GetProcessById(processId))
+						responding = p != null && p.MainWindowHandle != IntPtr.Zero && p.Responding;
 				}
 				catch {}
 				ProcessData updated = current;

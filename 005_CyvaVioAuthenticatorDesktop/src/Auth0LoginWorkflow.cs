@@ -158,8 +158,8 @@ namespace CyvaVio.Authenticator.Desktop
                     }
                     catch (Exception ex)
                     {
-                        // This overwrites the original login error with the logout failure.
-                        ErrorMessage = ExceptionToString(ex);
+                        // The logout failure is added to the original login error.
+                        ErrorMessage += ExceptionToString(ex);
                     }
                 }
             }

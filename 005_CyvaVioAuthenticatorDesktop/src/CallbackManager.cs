@@ -63,11 +63,16 @@ namespace CyvaVio.Authenticator.Desktop
             {
                 Task connectTask = server.WaitForConnectionAsync(_cancelToken);
                 // Blocks the calling thread until a client connects or the token is cancelled;
-                // there is no timeout, and ClientConnectTimeoutSeconds is not used here.
-                connectTask.Wait();
+                // there is no timeout, and ClientConnectTimeoutSeconds is not used here. A
+                // cancelled wait goes on to the check below.
+                try
+                {
+                    connectTask.Wait();
+                }
+                catch (AggregateException) when (connectTask.IsCanceled)
+                {
+                }
 
-                // A cancelled wait may surface as an exception from Wait instead of reaching this
-                // check.
                 if (!connectTask.IsCanceled)
                 {
                     using (StreamReader reader = new StreamReader(server))

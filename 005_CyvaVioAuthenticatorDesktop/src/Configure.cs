@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 
@@ -15,10 +16,11 @@ namespace CyvaVio.Authenticator.Desktop
         static readonly ConfigurationBundle legacySingleConfig = new ConfigurationBundle();
         static Manager manager = null;
         /// <summary>
-        /// Keyed managers, one per caller key. The dictionary is read and written without a lock;
-        /// only individual Manager instances are locked.
+        /// Keyed managers, one per caller key. The dictionary is safe to read and write from any
+        /// thread, and a new key's manager is made under its lock; Manager instances are locked on
+        /// their own.
         /// </summary>
-        static Dictionary<string, Manager> uniqueAuthentications = new Dictionary<string, Manager>();
+        static ConcurrentDictionary<string, Manager> uniqueAuthentications = new ConcurrentDictionary<string, Manager>();
 
         /// <summary>
         /// Url, FactorsUrl, Region, Locale, SuiteName and InternalConversionsMode are fixed here.
@@ -721,22 +723,26 @@ namespace CyvaVio.Authenticator.Desktop
         /// <summary>
         /// The clone keeps the shared settings but starts with no tokens, an empty UDS long token,
         /// and IsUniqueTokenSet set, so the keyed set signs in separately. Settings changed later
-        /// on Configure do not reach managers already created.
+        /// on Configure do not reach managers already created. Threads asking for the same new key
+        /// get the one manager.
         /// </summary>
         private static Manager GetOrCreateUniqueManager(string key)
         {
             Manager unique;
 
-            if (!uniqueAuthentications.TryGetValue(key, out unique))
+            lock (uniqueAuthentications)
             {
-                ConfigurationBundle cloned = legacySingleConfig.Clone();
-                cloned.Auth0Tokens = null;
-                cloned.UDSLongToken = string.Empty;
-                cloned.IsUniqueTokenSet = true;
+                if (!uniqueAuthentications.TryGetValue(key, out unique))
+                {
+                    ConfigurationBundle cloned = legacySingleConfig.Clone();
+                    cloned.Auth0Tokens = null;
+                    cloned.UDSLongToken = string.Empty;
+                    cloned.IsUniqueTokenSet = true;
 
-                unique = new Manager(cloned);
+                    unique = new Manager(cloned);
 
-                uniqueAuthentications.Add(key, unique);
+                    uniqueAuthentications.TryAdd(key, unique);
+                }
             }
 
             return unique;
@@ -763,7 +769,7 @@ namespace CyvaVio.Authenticator.Desktop
 
                     if (revoked)
                     {
-                        uniqueAuthentications.Remove(key);
+                        uniqueAuthentications.TryRemove(key, out _);
                     }
 
                     return revoked;
@@ -781,13 +787,15 @@ namespace CyvaVio.Authenticator.Desktop
         }
 
         /// <summary>
-        /// Unlike the other manager calls, this does not check manager for null.
-        /// CanRunMFAPrivilegeEscalation always returns true, so the result depends only on the
-        /// shared manager.
+        /// False until the shared manager exists. CanRunMFAPrivilegeEscalation always returns
+        /// true, so the result depends only on the shared manager.
         /// </summary>
         public static bool RunMFAPrivilegeEscalation()
         {
             if (!CanRunMFAPrivilegeEscalation())
+                return false;
+
+            if (manager == null)
                 return false;
 
             if (!manager.RunMFAPrivilegeEscalation())

@@ -36,10 +36,9 @@ namespace CyvaVio.Authenticator.Desktop
             if (standardsModeSet == false)
                 try
                 {
-                    // Returns null when the key is missing. The null use below then throws, and
-                    // the catch leaves standardsModeSet false.
+                    // Creates the key when it is missing, and opens it for writing.
                     using (RegistryKey key =
-                        Registry.CurrentUser.OpenSubKey(Constants.IEStandardsRegistryKey, true)
+                        Registry.CurrentUser.CreateSubKey(Constants.IEStandardsRegistryKey)
                     )
                     {
                         // Set affects only our desktop app

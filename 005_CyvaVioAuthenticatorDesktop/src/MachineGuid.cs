@@ -12,10 +12,10 @@ namespace CyvaVio.Authenticator.Desktop
             var guid = new Guid();
             try
             {
-                var managementClass = new ManagementObject("Win32_OperatingSystem=@");
                 // A missing serial makes GetBytes throw on null, so the catch returns the empty
                 // Guid.
-                guid = ToGuid(managementClass["SerialNumber"] as string);
+                using (var managementClass = new ManagementObject("Win32_OperatingSystem=@"))
+                    guid = ToGuid(managementClass["SerialNumber"] as string);
             }
             catch (Exception)
             {
@@ -27,7 +27,9 @@ namespace CyvaVio.Authenticator.Desktop
         static Guid ToGuid(string src)
         {
             byte[] bytes = Encoding.UTF8.GetBytes(src);
-            byte[] hashBytes = new SHA1CryptoServiceProvider().ComputeHash(bytes);
+            byte[] hashBytes;
+            using (var sha1 = new SHA1CryptoServiceProvider())
+                hashBytes = sha1.ComputeHash(bytes);
 
             //128 Bit only!
             Array.Resize(ref hashBytes, 16);

@@ -74,8 +74,8 @@ namespace CyvaVio.Authenticator.Desktop
             rect.Y -= 2;
             rect.Width += 3;
             rect.Height += 3;
-            Pen p = new Pen(Color.Red, 1);
-            pevent.Graphics.DrawRectangle(p, rect);
+            using (Pen p = new Pen(Color.Red, 1))
+                pevent.Graphics.DrawRectangle(p, rect);
         }
 
         /// <summary>

@@ -165,6 +165,9 @@ namespace CyvaVio.Authenticator.Desktop
                     fs = null;
                     cachedData = Load(sr);
                     cachedFileStats = new FileInfo(userDataPath);
+                    // FileInfo loads the file's state lazily, so it is loaded now, while it still
+                    // matches what was read.
+                    cachedFileStats.Refresh();
                     return cachedData;
                 }
             }

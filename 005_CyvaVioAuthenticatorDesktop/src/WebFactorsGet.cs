@@ -45,12 +45,14 @@ namespace CyvaVio.Authenticator.Desktop
                 if (response == null || (int)response.StatusCode < 200 || (int)response.StatusCode > 299)
                 {
                     log.LogError(string.Format("FactorsCount StatusCode {0}, returning 0", response?.StatusCode));
+                    response?.Close();
                     return 0;
                 }
-                // This is an exact match: "application/json; charset=utf-8" also returns 0.
-                if (response.ContentType != "application/json")
+                // Parameters are left out, so "application/json; charset=utf-8" is also read.
+                if (response.ContentType.Split(';')[0].Trim() != "application/json")
                 {
                     log.LogError("FactorsCount ContentType " + response?.ContentType + ", returning 0");
+                    response.Close();
                     return 0;
                 }
                 using (StreamReader sr = new StreamReader(response.GetResponseStream()))

@@ -267,7 +267,7 @@ namespace SolbenorServer
 
         private static Reply Json(int status, object body)
         {
-            return new Reply { Status = status, ContentType = "application/json", Body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(body)) };
+            return new Reply { Status = status, ContentType = "application/json; charset=utf-8", Body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(body)) };
         }
 
         private static Reply Text(int status, string text)

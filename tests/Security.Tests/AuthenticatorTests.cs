@@ -176,6 +176,18 @@ namespace Security.Tests
             SignInThroughDialog();
             Assert.True(refused.Wait(30000));
             Assert.Equal(string.Empty, refused.Result);
+
+            // Before the shared manager exists, as in a fresh AppDomain, the escalation is refused.
+            AppDomain domain = AppDomain.CreateDomain("mfa", null, new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(typeof(AuthenticatorTests).Assembly.Location) });
+            try
+            {
+                domain.DoCallBack(RunSharedEscalation);
+                Assert.Equal(false, domain.GetData("escalated"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
         }
 
         [Fact]
@@ -226,6 +238,14 @@ namespace Security.Tests
             Assert.True(string.IsNullOrEmpty(Environment.GetEnvironmentVariable(variable)));
             Assert.Equal(string.Empty, inherit(tampered));
             Assert.Equal(string.Empty, inherit(expired));
+
+            // The keys file rewritten by another process is read again.
+            userData.Set("probe", "first");
+            Assert.Equal("first", userData.Get("probe"));
+            string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "CyvaVio", "Authenticator.Desktop", "Auth.json");
+            File.WriteAllText(file, File.ReadAllText(file).Replace("\"first\"", "\"second\""));
+            Assert.Equal("second", userData.Get("probe"));
+            userData.Remove("probe");
         }
 
         [Fact]
@@ -252,6 +272,11 @@ namespace Security.Tests
                 Environment.SetEnvironmentVariable("CyvaVio.Authenticator.Desktop:Config:InactivityTimeoutSeconds", null);
                 Environment.SetEnvironmentVariable("CyvaVio.Authenticator.Desktop:Config:ForceLoginTimeoutSeconds", null);
             }
+        }
+
+        private static void RunSharedEscalation()
+        {
+            AppDomain.CurrentDomain.SetData("escalated", Configure.RunMFAPrivilegeEscalation());
         }
 
         private static void ReadTimeouts()

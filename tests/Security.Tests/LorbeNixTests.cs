@@ -51,6 +51,8 @@ namespace Security.Tests
             Assert.False(await wrong.Authorized());
             Assert.Equal(HttpStatusCode.Unauthorized, wrong.Auth.StatusCode);
             Assert.Contains("not correct", wrong.Auth.ErrorMsg);
+            Assert.Contains("Failed authorization, code: 401", wrong.AuthError);
+            Assert.Contains("not correct", wrong.AuthError);
 
             // Two linked accounts: signed in, but not authorized until one is chosen.
             var bob = NewAuthService();
@@ -81,6 +83,15 @@ namespace Security.Tests
             Assert.Equal("CO-100", linked.Auth.CompanyId);
             Assert.True(linked.Auth.SolbenorOptions.Options[SolbenorOptions.OptionsType.IsLinkedAccount_]);
 
+            // Linked-account credentials win over an impersonation model given with them.
+            var both = NewAuthService();
+            both.InitializeAuthorizeUpload(
+                new LinkedAccountCredentialsModel { LinkedAccountId = chosen.AccountId, CompanyId = chosen.CompanyId, ContactId = chosen.ContactId, UserId = "bob", LongToken = firstToken },
+                new ImpersonateUserModel { UserId = CaraId },
+                null);
+            Assert.True(await both.Authorized());
+            Assert.Equal("CO-100", both.Auth.CompanyId);
+
             var notLinked = NewAuthService();
             notLinked.InitializeAuthorizeUpload(new LinkedAccountCredentialsModel { LinkedAccountId = "3001", LongToken = firstToken }, null, null);
             Assert.False(await notLinked.Authorized());
@@ -110,6 +121,13 @@ namespace Security.Tests
             var denied = await repository.GetAuthData(domain, new AuthRequestImpersonatedUser { UserId = CaraId, CompanyId = "CO-100", Id = "C-cara-300" }, "application/json", "test");
             Assert.Equal(HttpStatusCode.Forbidden, denied.StatusCode);
             Assert.Contains("has no contact", denied.ErrorMsg);
+
+            // A failure after a sign-in is not answered with the earlier sign-in.
+            var cara = new AuthRequestImpersonatedUser { UserId = CaraId, CompanyId = "CO-300", Id = "C-cara-300" };
+            Assert.Equal(HttpStatusCode.Created, (await repository.GetAuthData(domain, cara, "application/json", "test")).StatusCode);
+            var missing = await repository.GetAuthData(domain + "/none", cara, "application/json", "test");
+            Assert.Equal(HttpStatusCode.NotFound, missing.StatusCode);
+            Assert.Null(missing.LongToken);
         }
 
         [Fact]
@@ -130,6 +148,13 @@ namespace Security.Tests
             var localhost = "http://localhost:" + fixture.Server.Port;
             var local = new TaxSessionBindingsDomainService(localhost, new TaxSessionBindingsRepository(), new CustomHttpClientFactory(ann));
             Assert.Equal(localhost + "/api/tax", await local.GetServicesFromBindingsDomainAsync("TaxServices"));
+
+            // The localhost override holds when the table is already cached.
+            var table = new SessionBindings();
+            table.RoutingTable["TaxServices"] = "https://tax.remote.example";
+            var cached = new TaxSessionBindingsDomainService(localhost, new FixedBindings(table), new CustomHttpClientFactory(ann));
+            Assert.Equal(localhost + "/api/tax", await cached.GetServicesFromBindingsDomainAsync("TaxServices"));
+            Assert.Equal(localhost + "/api/tax", await cached.GetServicesFromBindingsDomainAsync("TaxServices"));
         }
 
         [Fact]
@@ -177,6 +202,12 @@ namespace Security.Tests
             await upload.SetStatusFcMigration(first.MigrationId, "Uploaded");
             Assert.Equal("Uploaded", (string)fixture.Server.StoredMigration(first.MigrationId)["migrationStatus"]);
             Assert.Equal("Created", (string)fixture.Server.StoredMigration(last.MigrationId)["migrationStatus"]);
+
+            // A cancelled upload stops and sends nothing.
+            var cancelled = Task.Run(() => upload.UploadFolderAsync(false, client.FullName + Path.DirectorySeparatorChar, last.FileUploadRefLink, new CancellationToken(true)));
+            Assert.Same(cancelled, await Task.WhenAny(cancelled, Task.Delay(TimeSpan.FromSeconds(30))));
+            Assert.Equal(0, await cancelled);
+            Assert.False(Directory.Exists(Path.Combine(fixture.UploadFolder, last.MigrationId)));
 
             // A recorded auth error ends a refused create at once.
             var otherCompany = new AuthResponse { CompanyId = "CO-300", ErrorMsg = "signed in elsewhere" };
@@ -269,6 +300,24 @@ namespace Security.Tests
                 new TaxSessionBindingsDomainService(domain, new TaxSessionBindingsRepository(), factory),
                 new TaxClientUploadRepository(factory),
                 new ClientStorageService(new ClientStorageRepository(factory)));
+        }
+
+        /// <summary>
+        /// Session bindings that are always the given table.
+        /// </summary>
+        private class FixedBindings : ITaxSessionBindingsRepository
+        {
+            private readonly SessionBindings bindings;
+
+            public FixedBindings(SessionBindings bindings)
+            {
+                this.bindings = bindings;
+            }
+
+            public Task<SessionBindings> GetSessionBindingsData(HttpClient httpClient, string endpoint, string location)
+            {
+                return Task.FromResult(bindings);
+            }
         }
 
         /// <summary>

@@ -62,6 +62,7 @@ namespace LorbeNix.Handlers
                 }
 
                 request.Headers.Authorization = new AuthenticationHeaderValue("UDSLongToken", newtoken);
+                response.Dispose();
 
                 // The same request is sent again; its content must still be readable for a second
                 // send.

@@ -108,12 +108,16 @@ namespace LorbeNix.Repository
                 response = await GetAuthForImpersonateUser(credentials, endpoint, mediaType, true);
             }
 
-            // On success the cache is replaced; on other statuses the previous cached response is
-            // kept and changed.
+            // On success the cache is replaced by the body; on other statuses by an empty response
+            // that carries the status, so an earlier sign-in is not returned as this one.
             if (response.IsSuccessStatusCode)
             {
                 cachedAuthInfo = await response.Content.ReadAsAsync<AuthResponse>();
                 cachedAuthInfo.StatusCode = response.StatusCode;
+            }
+            else
+            {
+                cachedAuthInfo = new AuthResponse { StatusCode = response.StatusCode };
             }
 
             if (response.StatusCode == HttpStatusCode.Unauthorized

@@ -141,7 +141,7 @@ namespace LorbeNix.Services
         {
             // A non-null impersonated UserId marks an impersonated sign-in, but linked-account
             // credentials win when both are given.
-            this.ImpersonatedUser = impersonateUserModel?.UserId != null;
+            this.ImpersonatedUser = linkedAccountCredentials == null && impersonateUserModel?.UserId != null;
             if (linkedAccountCredentials != null)
             {
                 this.linkedAccountId = linkedAccountCredentials.LinkedAccountId;
@@ -224,8 +224,9 @@ namespace LorbeNix.Services
         protected virtual async Task<bool> SolbenorAuthorizedAsync()
         {
             // Each call starts unauthorized, so a failure here also clears the result of an
-            // earlier successful sign-in.
+            // earlier successful sign-in, and with no error recorded.
             this.isAuthorized = false;
+            this.AuthError = null;
 
             var retryCount = 3;
 
@@ -301,12 +302,13 @@ namespace LorbeNix.Services
                         $"Detail: {this.auth.ErrorMsg}");
                 }
             }
-            catch (InvalidOperationException)
+            catch (InvalidOperationException ex)
             {
                 // The exception thrown just above is caught here, so callers see false instead of
                 // an exception; an InvalidOperationException from the authorization helpers is
-                // swallowed the same way.
+                // handled the same way. Its message, with the detail, is kept in AuthError.
                 this.isAuthorized = false;
+                this.AuthError = ex.Message;
             }
 
             return this.isAuthorized;

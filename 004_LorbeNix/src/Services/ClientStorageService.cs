@@ -77,22 +77,15 @@ namespace LorbeNix.Services
             string fileUploadRefLink,
             CancellationToken token)
         {
-            var main = Thread.CurrentThread;
-            // Cancelling the token aborts the thread that was current when this method began,
-            // which may not be the thread running the awaited upload; the registration is removed
-            // when the using block ends.
-            using (token.Register(main.Abort))
-            {
-                // The token is also passed on, so the repository can stop between zip entries and
-                // return 0 before that abort takes effect.
-                var res = await this.storageRepository.UploadFcDirectoryAsync(
-                    onlyfiles,
-                    pathToExportLocation,
-                    migrationServicesDomain,
-                    fileUploadRefLink,
-                    token);
-                return res;
-            }
+            // The token is passed on, so the repository stops between zip entries and returns 0
+            // once it is cancelled.
+            var res = await this.storageRepository.UploadFcDirectoryAsync(
+                onlyfiles,
+                pathToExportLocation,
+                migrationServicesDomain,
+                fileUploadRefLink,
+                token);
+            return res;
         }
     }
 }

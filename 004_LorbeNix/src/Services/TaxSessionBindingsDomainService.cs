@@ -50,10 +50,11 @@ namespace LorbeNix.Services
             string esDomain = null;
             try
             {
-                // A cached hit returns at once and skips the localhost overrides below; only a
-                // miss or an empty value triggers a server call.
+                // A cached hit returns at once; only a miss or an empty value triggers a server
+                // call. With a localhost domain the table is read again, so the localhost
+                // overrides below apply to every call.
                 this.routingTable?.TryGetValue(serviceDomainToFind, out esDomain);
-                if (!string.IsNullOrEmpty(esDomain))
+                if (!string.IsNullOrEmpty(esDomain) && string.IsNullOrEmpty(this.LocalHostDomain))
                 {
                     return esDomain;
                 }

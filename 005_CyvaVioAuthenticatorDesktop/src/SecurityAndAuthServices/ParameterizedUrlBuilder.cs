@@ -46,13 +46,15 @@ namespace CyvaVio.Authenticator.Desktop.SecurityAndAuthServices
             string GetOsValue(string valueName)
             {
                 string result = null;
-                RegistryKey ndpKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion", false);
-                if (ndpKey != null)
+                using (RegistryKey ndpKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion", false))
                 {
-                    var value = ndpKey.GetValue(valueName);
-                    if (value != null)
+                    if (ndpKey != null)
                     {
-                        result = value.ToString();
+                        var value = ndpKey.GetValue(valueName);
+                        if (value != null)
+                        {
+                            result = value.ToString();
+                        }
                     }
                 }
                 return result;

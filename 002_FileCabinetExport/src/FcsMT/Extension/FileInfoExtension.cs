@@ -9,9 +9,15 @@ namespace FcsMT.Extension
             try
             {
                 // Opening with FileShare.None fails while any other handle is open on the file, so
-                // an IOException here is taken to mean the file is in use.
+                // an IOException here, other than for a missing file, is taken to mean the file is
+                // in use.
                 using (FileStream stream = fileInfo.Open(FileMode.Open, FileAccess.Read, FileShare.None))
                     stream.Close();
+            }
+            catch (IOException e) when (e is FileNotFoundException || e is DirectoryNotFoundException)
+            {
+                // A missing file is not held by anyone.
+                return false;
             }
             catch (IOException)
             {

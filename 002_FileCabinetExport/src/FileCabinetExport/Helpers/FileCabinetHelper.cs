@@ -18,34 +18,40 @@ namespace FileCabinetExport.Helpers
         /// Process Owner ... e.g. the (Windows Operating System) user currently executing a given process.
         /// </summary>
         /// <param name="processNameWithExtension"></param>
+        /// <param name="processId">When given, only the process with this Id is looked up.</param>
         /// <returns></returns>
-        public static string GetProcessOwner(string processNameWithExtension)
+        public static string GetProcessOwner(string processNameWithExtension, int? processId = null)
         {
             // The name sits inside a double-quoted WQL string, so backslashes and quotes are
             // escaped first; a null name becomes an empty match.
             string escapedName = (processNameWithExtension ?? string.Empty).Replace("\\", "\\\\").Replace("\"", "\\\"");
-            string query = "Select * from Win32_Process Where Name = \"" + escapedName + "\"";
-            var searcher = new ManagementObjectSearcher(query);
-
-            if (null != searcher)
+            string query = "Select * from Win32_Process Where Name = \"" + escapedName + "\""
+                           + (processId.HasValue ? " And ProcessId = " + processId.Value.ToString(CultureInfo.InvariantCulture) : string.Empty);
+            // The searcher and the result collection hold WMI resources, so both are disposed.
+            using (var searcher = new ManagementObjectSearcher(query))
             {
-                var processList = searcher.Get();
-                foreach (ManagementObject obj in processList)
+                if (null != searcher)
                 {
-                    string[] argList = { string.Empty, string.Empty };
+                    using (var processList = searcher.Get())
+                    {
+                        foreach (ManagementObject obj in processList)
+                        {
+                            string[] argList = { string.Empty, string.Empty };
 
 #pragma warning disable CA1416 // This call site is reachable on all platforms.
-                    // GetOwner fills argList in place with the user and domain; a return of zero
-                    // means success, so only argList[0], the user name without domain, is
-                    // returned.
-                    int returnVal = Convert.ToInt32(obj.InvokeMethod("GetOwner", argList), CultureInfo.InvariantCulture);
+                            // GetOwner fills argList in place with the user and domain; a return of zero
+                            // means success, so only argList[0], the user name without domain, is
+                            // returned.
+                            int returnVal = Convert.ToInt32(obj.InvokeMethod("GetOwner", argList), CultureInfo.InvariantCulture);
 #pragma warning restore CA1416 // This call site is reachable on all platforms.
 
-                    if (returnVal == 0)
-                    {
-                        // With several processes of the same name, the first one whose owner
-                        // lookup succeeds decides the answer, whichever user that is.
-                        return argList[0];
+                            if (returnVal == 0)
+                            {
+                                // Without a process Id, the first process of that name whose owner
+                                // lookup succeeds decides the answer, whichever user that is.
+                                return argList[0];
+                            }
+                        }
                     }
                 }
             }
@@ -89,9 +95,7 @@ namespace FileCabinetExport.Helpers
                 if (clsProcess.ProcessName.ToLower(CultureInfo.CurrentCulture) ==
                     strProcessName.ToLower(CultureInfo.CurrentCulture))
                 {
-                    // The owner is looked up by name, not by this process's Id, so it may report
-                    // the owner of another instance with the same name.
-                    var strProcessOwner = GetProcessOwner(clsProcess.ProcessName + ".exe");
+                    var strProcessOwner = GetProcessOwner(clsProcess.ProcessName + ".exe", clsProcess.Id);
                     if (strProcessOwner.ToLower(CultureInfo.CurrentCulture) ==
                         userName.ToLower(CultureInfo.CurrentCulture))
                     {
@@ -114,9 +118,7 @@ namespace FileCabinetExport.Helpers
                 {
                     if (clsProcess.Id == processId)
                     {
-                        // Even after the Id matches, the owner comes from the name-based query and
-                        // can belong to a different instance with that name.
-                        var strProcessOwner = GetProcessOwner(clsProcess.ProcessName + ".exe");
+                        var strProcessOwner = GetProcessOwner(clsProcess.ProcessName + ".exe", clsProcess.Id);
                         if (strProcessOwner.ToLower(CultureInfo.CurrentCulture) ==
                             userName.ToLower(CultureInfo.CurrentCulture))
                         {
@@ -170,7 +172,7 @@ namespace FileCabinetExport.Helpers
                 // DetectedRunningProcOfUser ignores case.
                 if (clsProcess.ProcessName.Equals(strProcessName, StringComparison.Ordinal))
                 {
-                    var strProcessOwner = GetProcessOwner(clsProcess.ProcessName + ".exe");
+                    var strProcessOwner = GetProcessOwner(clsProcess.ProcessName + ".exe", clsProcess.Id);
                     if (strProcessOwner.Equals(userName, StringComparison.Ordinal))
                     {
                         i++;

@@ -179,8 +179,9 @@ namespace FileCabinetExport.Services
             Log.Info("Got clients list.");
 
             // Clients run along the second dimension, with row 0 holding IDs and row 1 holding
-            // names. A 2x3 array gives GetUpperBound(1) = 2, so there are 3 clients.
-            int nClients = client_list.GetUpperBound(1) + 1;
+            // names. A 2x3 array gives GetUpperBound(1) = 2, so there are 3 clients; no array
+            // means no clients.
+            int nClients = client_list == null ? 0 : client_list.GetUpperBound(1) + 1;
 
             string pathToExportLocation = ExportLocation();
 
