@@ -133,14 +133,7 @@ namespace LorbeNix.Repository
                     sbError.AppendLine(pair.Value.ToString());
                 }
 
-                // An error message already present is kept, so the first recorded error wins over
-                // later ones.
-                if (string.IsNullOrEmpty(cachedAuthInfo.ErrorMsg))
-                {
-                    cachedAuthInfo.ErrorMsg = sbError.ToString();
-                }
-
-                cachedAuthInfo.StatusCode = response.StatusCode;
+                cachedAuthInfo.ErrorMsg = sbError.ToString();
             }
 
             return cachedAuthInfo;

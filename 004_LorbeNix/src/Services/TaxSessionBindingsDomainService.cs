@@ -50,28 +50,24 @@ namespace LorbeNix.Services
             string esDomain = null;
             try
             {
-                // A cached hit returns at once; only a miss or an empty value triggers a server
-                // call. With a localhost domain the table is read again, so the localhost
-                // overrides below apply to every call.
+                // A cached hit skips the server call; only a miss or an empty value triggers one.
                 this.routingTable?.TryGetValue(serviceDomainToFind, out esDomain);
-                if (!string.IsNullOrEmpty(esDomain) && string.IsNullOrEmpty(this.LocalHostDomain))
+                if (string.IsNullOrEmpty(esDomain))
                 {
-                    return esDomain;
-                }
+                    var getSessionBindingsDataApiUrl = this.initialDomain + @"/api/security/v1/session-bindings";
+                    var sessionBindings = await this.taxSessionBindingsManager.GetSessionBindingsData(this.httpClient, getSessionBindingsDataApiUrl, "GetServicesFromBindingsDomainAsync");
 
-                var getSessionBindingsDataApiUrl = this.initialDomain + @"/api/security/v1/session-bindings";
-                var sessionBindings = await this.taxSessionBindingsManager.GetSessionBindingsData(this.httpClient, getSessionBindingsDataApiUrl, "GetServicesFromBindingsDomainAsync");
-
-                if (sessionBindings != null)
-                {
-                    // The whole table is replaced on each fetch, so a later lookup for another
-                    // service name can be answered from the cache.
-                    this.routingTable = sessionBindings?.RoutingTable;
-                    sessionBindings?.RoutingTable.TryGetValue(serviceDomainToFind, out esDomain);
-                }
-                else
-                {
-                    this.routingTable = null;
+                    if (sessionBindings != null)
+                    {
+                        // The whole table is replaced on each fetch, so a later lookup for another
+                        // service name can be answered from the cache.
+                        this.routingTable = sessionBindings?.RoutingTable;
+                        sessionBindings?.RoutingTable.TryGetValue(serviceDomainToFind, out esDomain);
+                    }
+                    else
+                    {
+                        this.routingTable = null;
+                    }
                 }
             }
             catch (WebException ex)
@@ -81,8 +77,8 @@ namespace LorbeNix.Services
                 throw new InvalidOperationException("GetServicesFromBindingsDomainAsync", ex);
             }
 
-            // The localhost override applies after a fetch even when the routing table held a
-            // value for these two names.
+            // The localhost override applies to a cached or fetched value alike, even when the
+            // routing table held a value for these two names.
             if (serviceDomainToFind.Equals("TaxServices", StringComparison.OrdinalIgnoreCase))
             {
                 if (!string.IsNullOrEmpty(this.LocalHostDomain))
