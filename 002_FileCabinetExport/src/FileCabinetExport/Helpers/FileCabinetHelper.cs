@@ -107,7 +107,7 @@ namespace FileCabinetExport.Helpers
             return false;
         }
 
-        public static Process GetProcessesById(string strProcessName, int processId, string userName)
+        public static Process GetProcessById(string strProcessName, int processId, string userName)
         {
             Process[] processes = Process.GetProcesses();
 

@@ -30,7 +30,7 @@ namespace FileCabinetExport.Services
         /// Stays 0 until a process is started, and in that case AbortExportExe does not kill
         /// anything.
         /// </summary>
-        private int processesId = 0;
+        private int processId = 0;
         public FileCabinetExportService()
         {
             ClientID = string.Empty;
@@ -48,10 +48,10 @@ namespace FileCabinetExport.Services
             // Reset is skipped.
             if (!task.Wait(TimeSpan.FromSeconds(4)))
             {
-                if (processesId != 0) {
+                if (processId != 0) {
                     // Matches on name, process ID and current user, so only the process this
                     // instance started is killed.
-                    Process p = FileCabinetHelper.GetProcessesById(@"fcabexport", processesId, Environment.UserName);
+                    Process p = FileCabinetHelper.GetProcessById(@"fcabexport", processId, Environment.UserName);
                     Log.Info("Close  fcexport.");
                     p?.Kill();
                     return;
@@ -124,7 +124,7 @@ namespace FileCabinetExport.Services
 
             try {
                 Process p = Process.Start(Path2FcExportExe,"-runInWizardMode");
-                processesId = p.Id;
+                processId = p.Id;
             }
             catch (Exception e)
             {
