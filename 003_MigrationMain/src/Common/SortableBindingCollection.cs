@@ -48,8 +48,7 @@ namespace MigrationMain.Common
                     comparers = new List<PropertyComparer<T>>();
                     foreach (ListSortDescription sort in sorts)
                     {
-                        var comparer = new PropertyComparer<T>(sort.PropertyDescriptor, sort.SortDirection);
-                        comparers.Add(comparer);
+                        comparers.Add(new PropertyComparer<T>(sort.PropertyDescriptor, sort.SortDirection));
                     }
                     // List.Sort is not stable, so rows equal on every key may swap places between
                     // sorts.
