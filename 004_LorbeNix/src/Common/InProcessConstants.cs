@@ -12,10 +12,10 @@ namespace LorbeNix.Common
         /// Both arguments default to null, so an empty LoginResult means no outcome yet, not
         /// failure.
         /// </summary>
-        public LoginResult(bool? success = null, int? linkedAccountid = null)
+        public LoginResult(bool? success = null, int? linkedAccountId = null)
         {
             Success = success;
-            LinkedAccountId = linkedAccountid;
+            LinkedAccountId = linkedAccountId;
         }
 
         public bool? Success { get; set; }

@@ -36,8 +36,7 @@ namespace LorbeNix.Handlers
             var callId = Guid.NewGuid().ToString();
             // The token is read on every send, so a refresh from any caller applies to later
             // requests.
-            var longToken = authService.LongToken;
-            request.Headers.Authorization = new AuthenticationHeaderValue("UDSLongToken", longToken);
+            request.Headers.Authorization = new AuthenticationHeaderValue("UDSLongToken", authService.LongToken);
             request.Headers.Add("x-chain-id", chainId);
             request.Headers.Add("x-call-id", callId);
             Log.Info($"chainId: {chainId}, callId: {callId}, request.Method: {request.Method}, request.RequestUri: {request.RequestUri}");
@@ -48,11 +47,10 @@ namespace LorbeNix.Handlers
                 || response.StatusCode == HttpStatusCode.Forbidden)
             {
                 Log.Info("Try to refresh token");
-                var auth = await this.authService.GetTokenAsync();
-                var newtoken = auth;
+                var newToken = await this.authService.GetTokenAsync();
 
                 // An empty token with no error text still leads to a resend with an empty token.
-                if (string.IsNullOrEmpty(newtoken))
+                if (string.IsNullOrEmpty(newToken))
                 {
                     var authError = authService.Auth.ErrorMsg;
                     if (!string.IsNullOrEmpty(authError))
@@ -61,7 +59,7 @@ namespace LorbeNix.Handlers
                     }
                 }
 
-                request.Headers.Authorization = new AuthenticationHeaderValue("UDSLongToken", newtoken);
+                request.Headers.Authorization = new AuthenticationHeaderValue("UDSLongToken", newToken);
                 response.Dispose();
 
                 // The same request is sent again; its content must still be readable for a second

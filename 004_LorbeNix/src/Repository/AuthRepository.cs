@@ -51,9 +51,7 @@ namespace LorbeNix.Repository
                 {
                     request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue(mediaType));
 
-                    var data = new StringContent(JsonConvert.SerializeObject(credentials), Encoding.UTF8, mediaType);
-
-                    request.Content = data;
+                    request.Content = new StringContent(JsonConvert.SerializeObject(credentials), Encoding.UTF8, mediaType);
 
                     var response = await httpClient.SendAsync(request);
 
@@ -128,7 +126,7 @@ namespace LorbeNix.Repository
                 // into the message.
                 var error = await response.Content.ReadAsAsync<HttpError>();
                 var sbError = new StringBuilder();
-                foreach (var pair in (Dictionary<string, object>)error)
+                foreach (var pair in error)
                 {
                     sbError.AppendLine(pair.Value.ToString());
                 }
@@ -151,9 +149,7 @@ namespace LorbeNix.Repository
                 return impersonateUser;
             }
 
-            impersonateUser = await GetImpersonateUserAllAttributes(domainToUse, firmId, mediaType, true);
-
-            return impersonateUser;
+            return await GetImpersonateUserAllAttributes(domainToUse, firmId, mediaType, true);
         }
 
         public async Task<string> GetUserIdAsync(AuthResponse auth, string initialDomain)
@@ -220,10 +216,9 @@ namespace LorbeNix.Repository
         /// </summary>
         private async Task<HttpResponseMessage> GetAuthForImpersonateUser(AuthRequestImpersonatedUser credentials, string endpoint, string mediaType, bool useProxy)
         {
-            var proxyServerAddress = $"{AwsProxyServerAddress}:{AwsProxyServerPort}";
             using (var request = new HttpRequestMessage(HttpMethod.Post, endpoint))
             {
-                using (var handler = new HttpClientHandler { Proxy = new WebProxy(proxyServerAddress) })
+                using (var handler = new HttpClientHandler { Proxy = new WebProxy($"{AwsProxyServerAddress}:{AwsProxyServerPort}") })
                 {
                     using (var httpClient = new HttpClient(handler) { Timeout = TimeSpan.FromMinutes(60) })
                     {
@@ -233,9 +228,7 @@ namespace LorbeNix.Repository
 
                         // Credentials are sent with camel-case property names, unlike the other
                         // sign-in call.
-                        var data = new StringContent(JsonConvert.SerializeObject(credentials, new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() }), Encoding.UTF8, mediaType);
-
-                        request.Content = data;
+                        request.Content = new StringContent(JsonConvert.SerializeObject(credentials, new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() }), Encoding.UTF8, mediaType);
 
                         return await httpClient.SendAsync(request);
                     }
@@ -251,13 +244,13 @@ namespace LorbeNix.Repository
             var endpointCompanyId = $"{domainToUse}/api/internalprovisioningservices/v1/company/id/firm/{firmId}";
             try
             {
-                var response = await GetImpersonateUserAttribute(endpointCompanyId, mediaType, useProxy);
+                var response = await GetForImpersonateUser(endpointCompanyId, mediaType, useProxy);
                 if (response.IsSuccessStatusCode)
                 {
                     var companyId = (await response.Content.ReadAsAsync<JObject>())["companyId"].ToString();
 
                     var endpointUberAdmin = $"{domainToUse}/api/internalprovisioningservices/v1/firm/uber-admin?companyId={companyId}";
-                    var responseImpersonateUser = await GetImpersonateUserAttribute(endpointUberAdmin, mediaType, useProxy);
+                    var responseImpersonateUser = await GetForImpersonateUser(endpointUberAdmin, mediaType, useProxy);
                     if (responseImpersonateUser.IsSuccessStatusCode)
                     {
                         return await responseImpersonateUser.Content.ReadAsAsync<ImpersonateUserModel>();
@@ -271,12 +264,11 @@ namespace LorbeNix.Repository
             return null;
         }
 
-        private async Task<HttpResponseMessage> GetImpersonateUserAttribute(string endpoint, string mediaType, bool useProxy)
+        private async Task<HttpResponseMessage> GetForImpersonateUser(string endpoint, string mediaType, bool useProxy)
         {
-            var proxyServerAddress = $"{AwsProxyServerAddress}:{AwsProxyServerPort}";
             using (var request = new HttpRequestMessage(HttpMethod.Get, endpoint))
             {
-                using (var handler = new HttpClientHandler { Proxy = new WebProxy(proxyServerAddress) })
+                using (var handler = new HttpClientHandler { Proxy = new WebProxy($"{AwsProxyServerAddress}:{AwsProxyServerPort}") })
                 {
                     using (var httpClient = new HttpClient(handler) { Timeout = TimeSpan.FromMinutes(60) })
                     {

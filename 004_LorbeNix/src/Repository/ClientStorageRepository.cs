@@ -68,7 +68,7 @@ namespace LorbeNix.Repository
             long totalsize = directoryInformation.EnumerateFiles().Sum(file => file.Length);
 
             // Create final compress file name
-            var subFolderName = directoryInformation.Parent.Name;
+            var parentFolderName = directoryInformation.Parent.Name;
 
             // Get filename
             var generatedFileName = string.Empty;
@@ -80,7 +80,7 @@ namespace LorbeNix.Repository
             }
             else
             {
-                generatedFileName = subFolderName + "_" + directoryInformation.Name;
+                generatedFileName = parentFolderName + "_" + directoryInformation.Name;
             }
 
             // Braces are removed from the name, so "{abc}" becomes "abc".
@@ -99,7 +99,6 @@ namespace LorbeNix.Repository
                     {
                         using (var multipartContent = new MultipartFormDataContent())
                         {
-                            var uploadUri = uriWithParams.Uri;
                             using (var memory = new MemoryStream())
                             {
                                 // leaveOpen keeps the memory stream usable, and disposing the
@@ -115,8 +114,7 @@ namespace LorbeNix.Repository
                                             return 0;
                                         }
 
-                                        var fileInformation = new FileInfo(file);
-                                        zip.CreateEntryFromFile(file, fileInformation.Name);
+                                        zip.CreateEntryFromFile(file, new FileInfo(file).Name);
                                     }
                                 }
 
@@ -128,13 +126,13 @@ namespace LorbeNix.Repository
                                     using (var filename = new StringContent(generatedFileName))
                                     {
                                         multipartContent.Add(filename, "filename");
-                                        using (var request = new HttpRequestMessage(HttpMethod.Post, uploadUri))
+                                        using (var request = new HttpRequestMessage(HttpMethod.Post, uriWithParams.Uri))
                                         {
                                             request.Content = multipartContent;
 
-                                            var resposnse = await this.httpClient.SendAsync(request, token);
+                                            var response = await this.httpClient.SendAsync(request, token);
 
-                                            if (resposnse.IsSuccessStatusCode)
+                                            if (response.IsSuccessStatusCode)
                                             {
                                                 // On success the sum of the directory's file sizes
                                                 // is returned, not the size of the zip that was
@@ -143,8 +141,8 @@ namespace LorbeNix.Repository
                                             }
                                             else
                                             {
-                                                var messageresult = await resposnse.Content.ReadAsStringAsync();
-                                                Log.Error($"Error upload {pathToExportDirectory} StatusCode:{resposnse.StatusCode} res{messageresult}");
+                                                var messageresult = await response.Content.ReadAsStringAsync();
+                                                Log.Error($"Error upload {pathToExportDirectory} StatusCode:{response.StatusCode} res{messageresult}");
                                             }
                                         }
                                     }

@@ -71,8 +71,7 @@ namespace LorbeNix.Repository
                 {
                     // The body comes wrapped in a data envelope, so only its Data part is
                     // returned.
-                    var json = await response.Content.ReadAsAsync<MelvaBex.Net.Http.DataEnvelope.Response<DocumentsConstraintsV1Dto>>();
-                    return json.Data;
+                    return (await response.Content.ReadAsAsync<MelvaBex.Net.Http.DataEnvelope.Response<DocumentsConstraintsV1Dto>>()).Data;
                 }
 
                 Log.Error($"{nameof(GetConstraintsAsync)} endpoint call failed with response status code {(int)response.StatusCode}:{response.StatusCode}, endpoint: {initialEndpoint}");
@@ -122,8 +121,7 @@ namespace LorbeNix.Repository
                         // after every attempt.
                         using (var content = new StringContent(JsonConvert.SerializeObject(migrationData), Encoding.UTF8, "application/json"))
                         {
-                            var fileUri = uriWithParams.Uri;
-                            var response = await httpClient.PostAsync(fileUri, content);
+                            var response = await httpClient.PostAsync(uriWithParams.Uri, content);
                             if (response.IsSuccessStatusCode)
                             {
                                 var migration = await response.Content.ReadAsAsync<ClientUploadProperty>();
@@ -176,8 +174,7 @@ namespace LorbeNix.Repository
                         // message below.
                         using (var content = new StringContent(migrationId, Encoding.UTF8, "application/json"))
                         {
-                            var fileUri = uriWithParams.Uri;
-                            using (var request = new HttpRequestMessage(new HttpMethod("PATCH"), fileUri))
+                            using (var request = new HttpRequestMessage(new HttpMethod("PATCH"), uriWithParams.Uri))
                             {
                                 // The status is placed into the JSON text as is, so it must hold
                                 // no quote or backslash.

@@ -81,7 +81,7 @@ namespace LorbeNix.Services
             // initialDomain can be overwritten later by a redirect domain during authorization, so
             // it holds the last domain used rather than the one passed in.
             this.initialDomain = domainService.Domain;
-            this.Domain = domainService;
+            this.DomainService = domainService;
 
             if (this.initialDomain.StartsWith("http://localhost:", StringComparison.OrdinalIgnoreCase))
             {
@@ -126,7 +126,7 @@ namespace LorbeNix.Services
         private string LocalHostDomain { get; set; }
 
         /// <summary>Gets or sets the domain.</summary>
-        private SolbenorDomainService Domain { get; set; }
+        private SolbenorDomainService DomainService { get; set; }
 
         /// <summary>
         /// Used to prepare the credential to pass to the Solbenor server to Authorize.
@@ -205,18 +205,17 @@ namespace LorbeNix.Services
         {
             // The impersonation lookup goes to the internal ".int" variant of the redirect or
             // initial domain.
-            var domainToUse = this.GetDomainToUse(this.Domain.RedirectDomain);
-            if (!string.IsNullOrEmpty(this.Domain.RedirectDomain))
+            var domainToUse = this.GetDomainToUse(this.DomainService.RedirectDomain);
+            if (!string.IsNullOrEmpty(this.DomainService.RedirectDomain))
             {
-                this.initialDomain = this.Domain.RedirectDomain;
+                this.initialDomain = this.DomainService.RedirectDomain;
             }
 
-            var impersonatedUser = await this.authRepository.GetImpersonateUserAttribute(domainToUse, firmId, ApplicationJson);
-            return impersonatedUser;
+            return await this.authRepository.GetImpersonateUserAttribute(domainToUse, firmId, ApplicationJson);
         }
 
         /// <summary>
-        /// Solbenor Authorization, will get a Zuuid token from the Solbenor Servers.
+        /// Solbenor Authorization, will get a long token from the Solbenor Servers.
         /// </summary>
         /// <returns>
         /// Was the user authorized.
@@ -242,7 +241,7 @@ namespace LorbeNix.Services
                             this.impersonatedUserId,
                             this.impersonatedCompanyId,
                             this.impersonatedContactId,
-                            this.Domain.RedirectDomain);
+                            this.DomainService.RedirectDomain);
                         this.auth.FirmId = this.impersonatedFirmId;
                         this.auth.ConversionId = this.impersonatedConversionId;
                     }
@@ -253,18 +252,18 @@ namespace LorbeNix.Services
                         this.auth = await this.GetAuthorizationAsync(
                             this.linkedAccountId,
                             this.auth.LongToken,
-                            this.Domain.RedirectDomain);
+                            this.DomainService.RedirectDomain);
                     }
                     else
                     {
-                        this.auth = await this.GetAuthorizationAsync(new CredentialsModel(this.userEmail, this.userPassword), this.Domain.RedirectDomain);
+                        this.auth = await this.GetAuthorizationAsync(new CredentialsModel(this.userEmail, this.userPassword), this.DomainService.RedirectDomain);
                     }
 
                     // A response message is built only to reuse IsSuccessStatusCode, the 2xx
                     // check, on the status code returned.
-                    using (var resposnse = new HttpResponseMessage(this.auth.StatusCode))
+                    using (var response = new HttpResponseMessage(this.auth.StatusCode))
                     {
-                        if (resposnse.IsSuccessStatusCode && !string.IsNullOrEmpty(this.auth.LongToken))
+                        if (response.IsSuccessStatusCode && !string.IsNullOrEmpty(this.auth.LongToken))
                         {
                             if (!this.auth.NeedsAccountSelection)
                             {
@@ -417,11 +416,11 @@ namespace LorbeNix.Services
                 // sessions are flagged as linked instead.
                 auth.SolbenorOptions.SetOption(SolbenorOptions.OptionsType.SuppressStateScreens_, true);
 
-                using (var resposnse = new HttpResponseMessage(auth.StatusCode))
+                using (var response = new HttpResponseMessage(auth.StatusCode))
                 {
                     // Unlike the other helpers, 400 is also returned here, so the caller stops
                     // retrying instead of receiving an exception.
-                    if (resposnse.IsSuccessStatusCode || auth.StatusCode == HttpStatusCode.Unauthorized
+                    if (response.IsSuccessStatusCode || auth.StatusCode == HttpStatusCode.Unauthorized
                                                       || auth.StatusCode == HttpStatusCode.Forbidden
                                                       || auth.StatusCode == HttpStatusCode.BadRequest)
                     {
@@ -431,7 +430,7 @@ namespace LorbeNix.Services
                     {
                         // Other statuses are reported as a VPN error, because this call depends on
                         // internal hosts.
-                        throw new InvalidOperationException(this.SetVpnErrorMessage());
+                        throw new InvalidOperationException(this.GetVpnErrorMessage());
                     }
                 }
             }
@@ -466,9 +465,9 @@ namespace LorbeNix.Services
                 auth.SolbenorOptions = new SolbenorOptions();
                 auth.SolbenorOptions.SetOption(SolbenorOptions.OptionsType.IsLinkedAccount_, true);
 
-                using (var resposnse = new HttpResponseMessage(auth.StatusCode))
+                using (var response = new HttpResponseMessage(auth.StatusCode))
                 {
-                    if (resposnse.IsSuccessStatusCode || auth.StatusCode == HttpStatusCode.Unauthorized || auth.StatusCode == HttpStatusCode.Forbidden)
+                    if (response.IsSuccessStatusCode || auth.StatusCode == HttpStatusCode.Unauthorized || auth.StatusCode == HttpStatusCode.Forbidden)
                     {
                         return auth;
                     }
@@ -517,10 +516,10 @@ namespace LorbeNix.Services
         }
 
         /// <summary>
-        /// Sets the vpn error message.
+        /// Gets the vpn error message.
         /// </summary>
         /// <returns>Formatted Error message.</returns>
-        private string SetVpnErrorMessage()
+        private string GetVpnErrorMessage()
         {
             return "Authorization failed:" + Environment.NewLine + Environment.NewLine +
                    "This call uses internal solbenor sites, you must have vpn running.";

@@ -25,10 +25,9 @@ namespace LorbeNix.Services
 
             try
             {
-                var domain = !string.IsNullOrEmpty(redirectDomain) ? redirectDomain : initialDomain;
                 // A non-empty redirect domain replaces the stored domain, so later calls also use
                 // it.
-                initialDomain = domain;
+                initialDomain = !string.IsNullOrEmpty(redirectDomain) ? redirectDomain : initialDomain;
 
                 if (!string.IsNullOrEmpty(solbenorToken))
                 {

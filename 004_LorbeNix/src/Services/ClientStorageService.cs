@@ -79,13 +79,12 @@ namespace LorbeNix.Services
         {
             // The token is passed on, so the repository stops between zip entries and returns 0
             // once it is cancelled.
-            var res = await this.storageRepository.UploadFcDirectoryAsync(
+            return await this.storageRepository.UploadFcDirectoryAsync(
                 onlyfiles,
                 pathToExportLocation,
                 migrationServicesDomain,
                 fileUploadRefLink,
                 token);
-            return res;
         }
     }
 }

@@ -86,9 +86,9 @@ namespace LorbeNix.Services
         {
             // The endpoint may be null if the routing table has no documents entry; this method
             // does not check for that.
-            var esDomain = await this.taxSessionBindingsDomainService.GetServicesFromBindingsDomainAsync(ServiceDomainConstants.DocumentServices);
+            var servicesDomain = await this.taxSessionBindingsDomainService.GetServicesFromBindingsDomainAsync(ServiceDomainConstants.DocumentServices);
 
-            return await this.taxClientUploadRepository.GetConstraintsAsync(esDomain);
+            return await this.taxClientUploadRepository.GetConstraintsAsync(servicesDomain);
         }
 
         /// <summary>
@@ -105,11 +105,11 @@ namespace LorbeNix.Services
         {
             // Every call resolves the orchestrator endpoint through the bindings service, which
             // serves it from its cache after the first lookup.
-            var esDomain = await this.taxSessionBindingsDomainService.GetServicesFromBindingsDomainAsync(ServiceDomainConstants.MigrationOrchestratorServices);
+            var migrationServicesDomain = await this.taxSessionBindingsDomainService.GetServicesFromBindingsDomainAsync(ServiceDomainConstants.MigrationOrchestratorServices);
 
             return await this.taxClientUploadRepository.CreateFcMigrationAsync(
                 authResponse,
-                esDomain,
+                migrationServicesDomain,
                 clients,
                 migrationOptions);
         }
@@ -119,9 +119,9 @@ namespace LorbeNix.Services
         {
             try
             {
-                var esDomain = await this.taxSessionBindingsDomainService.GetServicesFromBindingsDomainAsync(ServiceDomainConstants.MigrationOrchestratorServices);
+                var migrationServicesDomain = await this.taxSessionBindingsDomainService.GetServicesFromBindingsDomainAsync(ServiceDomainConstants.MigrationOrchestratorServices);
 
-                await this.taxClientUploadRepository.UpdateMigrationStatusAsync(migrationId, esDomain, status);
+                await this.taxClientUploadRepository.UpdateMigrationStatusAsync(migrationId, migrationServicesDomain, status);
 
                 Log.Info("MigrationId:" + migrationId + " - status " + status);
             }

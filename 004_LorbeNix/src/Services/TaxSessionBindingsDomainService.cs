@@ -15,7 +15,7 @@ namespace LorbeNix.Services
     public class TaxSessionBindingsDomainService : ITaxSessionBindingsDomainService
     {
         private readonly HttpClient httpClient;
-        private readonly ITaxSessionBindingsRepository taxSessionBindingsManager;
+        private readonly ITaxSessionBindingsRepository taxSessionBindingsRepository;
         private readonly string initialDomain;
         /// <summary>
         /// Null until the first successful lookup, and reset to null when the bindings call returns
@@ -25,7 +25,7 @@ namespace LorbeNix.Services
 
         public TaxSessionBindingsDomainService(
             string domain,
-            ITaxSessionBindingsRepository sessionBindingsManager,
+            ITaxSessionBindingsRepository sessionBindingsRepository,
             ICustomHttpClientFactory httpClientFactory)
         {
             this.initialDomain = domain;
@@ -36,7 +36,7 @@ namespace LorbeNix.Services
                 this.LocalHostDomain = domain;
             }
 
-            this.taxSessionBindingsManager = sessionBindingsManager;
+            this.taxSessionBindingsRepository = sessionBindingsRepository;
 
             // The client is built once with a ten minute timeout and reused for every bindings
             // request.
@@ -47,22 +47,22 @@ namespace LorbeNix.Services
 
         public async Task<string> GetServicesFromBindingsDomainAsync(string serviceDomainToFind = "TaxServices")
         {
-            string esDomain = null;
+            string serviceDomain = null;
             try
             {
                 // A cached hit skips the server call; only a miss or an empty value triggers one.
-                this.routingTable?.TryGetValue(serviceDomainToFind, out esDomain);
-                if (string.IsNullOrEmpty(esDomain))
+                this.routingTable?.TryGetValue(serviceDomainToFind, out serviceDomain);
+                if (string.IsNullOrEmpty(serviceDomain))
                 {
                     var getSessionBindingsDataApiUrl = this.initialDomain + @"/api/security/v1/session-bindings";
-                    var sessionBindings = await this.taxSessionBindingsManager.GetSessionBindingsData(this.httpClient, getSessionBindingsDataApiUrl, "GetServicesFromBindingsDomainAsync");
+                    var sessionBindings = await this.taxSessionBindingsRepository.GetSessionBindingsData(this.httpClient, getSessionBindingsDataApiUrl, "GetServicesFromBindingsDomainAsync");
 
                     if (sessionBindings != null)
                     {
                         // The whole table is replaced on each fetch, so a later lookup for another
                         // service name can be answered from the cache.
                         this.routingTable = sessionBindings?.RoutingTable;
-                        sessionBindings?.RoutingTable.TryGetValue(serviceDomainToFind, out esDomain);
+                        sessionBindings?.RoutingTable.TryGetValue(serviceDomainToFind, out serviceDomain);
                     }
                     else
                     {
@@ -83,22 +83,20 @@ namespace LorbeNix.Services
             {
                 if (!string.IsNullOrEmpty(this.LocalHostDomain))
                 {
-                    var localHostTaxServices = this.LocalHostDomain + @"/api/tax";
-                    esDomain = localHostTaxServices;
+                    serviceDomain = this.LocalHostDomain + @"/api/tax";
                 }
             }
             else if (serviceDomainToFind.Equals("FixedAssetsServices", StringComparison.OrdinalIgnoreCase))
             {
                 if (!string.IsNullOrEmpty(this.LocalHostDomain))
                 {
-                    var localHostFixedAssestsServices = this.LocalHostDomain.Replace("http", "https") + @"/api/fixedassets";
-                    esDomain = localHostFixedAssestsServices;
+                    serviceDomain = this.LocalHostDomain.Replace("http", "https") + @"/api/fixedassets";
                 }
             }
 
             // May be null when the bindings response was null or had no entry for the requested
             // name.
-            return esDomain;
+            return serviceDomain;
         }
     }
 }
