@@ -10,9 +10,9 @@ namespace CyvaVio.Authenticator.Desktop
         {
             byte[] randomBuffer = new byte[32];
 
-            using (RandomNumberGenerator n = RandomNumberGenerator.Create())
+            using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
             {
-                n.GetBytes(randomBuffer);
+                rng.GetBytes(randomBuffer);
             }
 
             return Convert.ToBase64String(randomBuffer).Replace('+', '-').Replace('/', '_').Replace("=", "");
@@ -22,8 +22,8 @@ namespace CyvaVio.Authenticator.Desktop
         {
             using (SHA256 sha256 = SHA256.Create())
             {
-                byte[] verifierBytes = sha256.ComputeHash(Encoding.UTF8.GetBytes(codeVerifier));
-                return Convert.ToBase64String(verifierBytes).Replace('+', '-').Replace('/', '_').Replace("=", "");
+                byte[] challengeBytes = sha256.ComputeHash(Encoding.UTF8.GetBytes(codeVerifier));
+                return Convert.ToBase64String(challengeBytes).Replace('+', '-').Replace('/', '_').Replace("=", "");
             }
         }
 

@@ -41,12 +41,12 @@ namespace CyvaVio.Authenticator.Desktop
         {
             bool sessionsDeleted = false;
 
-            var _deleteSessionsUrl = new UriConstructor(BaseUri).SetRelativePath(_sessionPath).ToString();
+            var deleteSessionsUrl = new UriConstructor(BaseUri).SetRelativePath(_sessionPath).ToString();
             try
             {
                 // A missing long token counts as nothing to delete, so the step is treated as
                 // done.
-                sessionsDeleted = string.IsNullOrEmpty(UDSLongToken) || securityServices.DeleteSession(_deleteSessionsUrl, UDSLongToken);
+                sessionsDeleted = string.IsNullOrEmpty(UDSLongToken) || securityServices.DeleteSession(deleteSessionsUrl, UDSLongToken);
             }
             catch (Exception ex)
             {

@@ -69,8 +69,7 @@ namespace CyvaVio.Authenticator.Desktop
 
             // The pipe name is the OAuth state value, so the callback for this login reaches only
             // this listener.
-            CallbackManager callbackManager = new CallbackManager(state, CancelTokenSrc.Token);
-            return callbackManager.WaitForMessage();
+            return new CallbackManager(state, CancelTokenSrc.Token).WaitForMessage();
         }
 
         /// <summary>
@@ -80,8 +79,7 @@ namespace CyvaVio.Authenticator.Desktop
         protected string WaitMessageFromWebViewBrowser(WebView2 webView, string auth0URL, string redirectUri, bool skipVisualization)
         {
             CancelTokenSrc.Token.ThrowIfCancellationRequested();
-            WebViewManager webViewManager = new WebViewManager(webView, "com.cyvavio.csdesktop");
-            return webViewManager.WaitMessageFromWebView(auth0URL, redirectUri, skipVisualization, CancelTokenSrc.Token);
+            return new WebViewManager(webView, "com.cyvavio.csdesktop").WaitMessageFromWebView(auth0URL, redirectUri, skipVisualization, CancelTokenSrc.Token);
         }
 
         public static string ExtractParam(string src, string paramName)

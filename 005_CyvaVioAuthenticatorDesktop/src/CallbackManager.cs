@@ -48,8 +48,7 @@ namespace CyvaVio.Authenticator.Desktop
             }
             // Only the current user may read or write the pipe, so other accounts cannot inject a
             // callback.
-            PipeAccessRule psRule = new PipeAccessRule(currentUser, PipeAccessRights.ReadWrite, AccessControlType.Allow);
-            ps.AddAccessRule(psRule);
+            ps.AddAccessRule(new PipeAccessRule(currentUser, PipeAccessRights.ReadWrite, AccessControlType.Allow));
 
             using (NamedPipeServerStream server = new NamedPipeServerStream(
                                             _name,
@@ -57,8 +56,8 @@ namespace CyvaVio.Authenticator.Desktop
                                             1 /* numberOfServerInstances*/,
                                             PipeTransmissionMode.Byte,
                                             PipeOptions.Asynchronous,
-                                            (int)10000, /* inBufferSize */
-                                            (int)10000, /* outBufferSize */
+                                            10000, /* inBufferSize */
+                                            10000, /* outBufferSize */
                                             ps))
             {
                 Task connectTask = server.WaitForConnectionAsync(_cancelToken);

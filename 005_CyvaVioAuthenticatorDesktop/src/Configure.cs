@@ -36,16 +36,16 @@ namespace CyvaVio.Authenticator.Desktop
             SkipSingleSignOn = DefaultConfigProperty<bool>("CyvaVio.Authenticator.Desktop:Config:SkipSingleSignOn", false);
             // InactivityTimeoutSeconds 1800 is 30 minutes. The warning and check intervals of 180
             // are 3 minutes each.
-            InactivityTimeoutSeconds = DefaultConfigProperty<long>("CyvaVio.Authenticator.Desktop:Config:InactivityTimeoutSeconds", 1800L);
-            InactivityWarningSeconds = DefaultConfigProperty<long>("CyvaVio.Authenticator.Desktop:Config:InactivityWarningSeconds", 180L);
-            InactivityTimeoutCheckSeconds = DefaultConfigProperty<long>("CyvaVio.Authenticator.Desktop:Config:InactivityTimeoutCheckSeconds", 180L);
+            InactivityTimeoutSeconds = DefaultConfigProperty<long>("CyvaVio.Authenticator.Desktop:Config:InactivityTimeoutSeconds", Constants.DefaultInactivityTimeoutSeconds);
+            InactivityWarningSeconds = DefaultConfigProperty<long>("CyvaVio.Authenticator.Desktop:Config:InactivityWarningSeconds", Constants.DefaultInactivityWarningSeconds);
+            InactivityTimeoutCheckSeconds = DefaultConfigProperty<long>("CyvaVio.Authenticator.Desktop:Config:InactivityTimeoutCheckSeconds", Constants.DefaultInactivityTimeoutCheckSeconds);
             // ForceLoginTimeoutSeconds 86400 is 24 hours, and its check interval 8640 is a tenth
             // of that, so ten checks span one forced-login period.
-            ForceLoginTimeoutSeconds = DefaultConfigProperty<long>("CyvaVio.Authenticator.Desktop:Config:ForceLoginTimeoutSeconds", 86400L);
-            ForceLoginTimeoutCheckSeconds = DefaultConfigProperty<long>("CyvaVio.Authenticator.Desktop:Config:ForceLoginTimeoutCheckSeconds", 8640L);
-            ForceLoginStillActiveSeconds = DefaultConfigProperty<long>("CyvaVio.Authenticator.Desktop:Config:ForceLoginStillActiveSeconds", 900L);
+            ForceLoginTimeoutSeconds = DefaultConfigProperty<long>("CyvaVio.Authenticator.Desktop:Config:ForceLoginTimeoutSeconds", Constants.DefaultForceLoginTimeoutSeconds);
+            ForceLoginTimeoutCheckSeconds = DefaultConfigProperty<long>("CyvaVio.Authenticator.Desktop:Config:ForceLoginTimeoutCheckSeconds", Constants.DefaultForceLoginTimeoutCheckSeconds);
+            ForceLoginStillActiveSeconds = DefaultConfigProperty<long>("CyvaVio.Authenticator.Desktop:Config:ForceLoginStillActiveSeconds", Constants.DefaultForceLoginStillActiveSeconds);
             ValidateOnlineContent = DefaultConfigProperty<bool>("CyvaVio.Authenticator.Desktop:Config:ValidateOnlineContent", false);
-            OnlineTimeoutSeconds = DefaultConfigProperty<long>("CyvaVio.Authenticator.Desktop:Config:OnlineTimeoutSeconds", 20L);
+            OnlineTimeoutSeconds = DefaultConfigProperty<long>("CyvaVio.Authenticator.Desktop:Config:OnlineTimeoutSeconds", Constants.DefaultOnlineTimeoutSeconds);
             ForceApplicationWindowHandle = IntPtr.Zero;
             Region = "US";
             Locale = "en-US";

@@ -27,11 +27,11 @@ namespace CyvaVio.Authenticator.Desktop
         /// Null means no value existed before. Revert then deletes the value instead of restoring
         /// it.
         /// </summary>
-        private static object previousRegistryKey;
+        private static object previousRegistryValue;
 
         public void SetStandardsMode()
         {
-            // A second call does not overwrite previousRegistryKey with the value that was just
+            // A second call does not overwrite previousRegistryValue with the value that was just
             // written.
             if (standardsModeSet == false)
                 try
@@ -42,7 +42,7 @@ namespace CyvaVio.Authenticator.Desktop
                     )
                     {
                         // Set affects only our desktop app
-                        previousRegistryKey = key.GetValue(thisExe);
+                        previousRegistryValue = key.GetValue(thisExe);
                         // Written as DWord, because the emulation setting is read as a number.
                         key.SetValue(thisExe, Constants.IE9StandardsRegistryValue, RegistryValueKind.DWord);
                     }
@@ -71,12 +71,12 @@ namespace CyvaVio.Authenticator.Desktop
                     )
                     {
                         // Restores the saved value with the kind inferred from its object type.
-                        if (previousRegistryKey != null)
-                            key.SetValue(thisExe, previousRegistryKey);
+                        if (previousRegistryValue != null)
+                            key.SetValue(thisExe, previousRegistryValue);
                         else
                             key.DeleteValue(thisExe);
 
-                        previousRegistryKey = null;
+                        previousRegistryValue = null;
                     }
                 }
                 catch (Exception)

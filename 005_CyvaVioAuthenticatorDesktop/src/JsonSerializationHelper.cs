@@ -26,15 +26,12 @@ namespace CyvaVio.Authenticator.Desktop
 
         internal static T JSONDeserialize<T>(string jsonString)
         {
-            T obj = default(T);
-
             // The input is taken as UTF-8; a null string throws before any deserialization.
-            using (MemoryStream ms2 = new MemoryStream((Encoding.UTF8.GetBytes(jsonString))))
+            using (MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(jsonString)))
             {
-                DataContractJsonSerializer ser2 = new DataContractJsonSerializer(typeof(T));
-                obj = (T)ser2.ReadObject(ms2);
+                DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(T));
+                return (T)ser.ReadObject(ms);
             }
-            return obj;
         }
     }
 }

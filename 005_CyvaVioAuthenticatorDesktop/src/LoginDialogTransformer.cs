@@ -26,9 +26,9 @@ namespace CyvaVio.Authenticator.Desktop
             new LoginDialogTransformer(dialog, status, isOfflineVisible).UpdateDialog();
         }
 
-        private LoginDialogTransformer(LoginDialog ld, DialogStatus newStatus,bool isOfflineVisible)
+        private LoginDialogTransformer(LoginDialog loginDialog, DialogStatus newStatus,bool isOfflineVisible)
         {
-            dialog = ld;
+            dialog = loginDialog;
             status = newStatus;
             statusImage = GetStatusImage(newStatus);
             buttonText = GetButtonText(newStatus);

@@ -14,8 +14,8 @@ namespace CyvaVio.Authenticator.Desktop
             {
                 // A missing serial makes GetBytes throw on null, so the catch returns the empty
                 // Guid.
-                using (var managementClass = new ManagementObject("Win32_OperatingSystem=@"))
-                    guid = ToGuid(managementClass["SerialNumber"] as string);
+                using (var managementObject = new ManagementObject("Win32_OperatingSystem=@"))
+                    guid = ToGuid(managementObject["SerialNumber"] as string);
             }
             catch (Exception)
             {

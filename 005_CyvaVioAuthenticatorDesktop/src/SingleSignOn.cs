@@ -56,7 +56,7 @@ namespace CyvaVio.Authenticator.Desktop
                 if (FindCandidateSingleSignOnProcesses(environmentInherited))
                 {
                     // block 50ms for an answer
-                    AsyncProcessRespondingTester.WaitForProcessUpdated(50);
+                    AsyncProcessRespondingTester.WaitForProcessUpdated(Constants.SingleSignOnProcessUpdatedMaxWaitMilliseconds);
                 }
 
                 if (FindActualSingleSignOnProcesses(out username, out email, out jwt))
@@ -73,7 +73,7 @@ namespace CyvaVio.Authenticator.Desktop
 
         private bool FindCandidateSingleSignOnProcesses(bool environmentInherited)
         {
-            bool environmentInheritedWithResponding = false;
+            bool candidateFound = false;
 
             foreach (string key in userData.All().Keys)
             {
@@ -105,12 +105,12 @@ namespace CyvaVio.Authenticator.Desktop
                     {
                         log.LogInfo($"Single sign on process Id {processId} is a potential match, passed to AsyncProcessRespondingTester");
                         AsyncProcessRespondingTester.AddCandidateProcessId(processId, username, email, jwt);
-                        environmentInheritedWithResponding = true;
+                        candidateFound = true;
                     }
                 }
             }
 
-            return environmentInheritedWithResponding;
+            return candidateFound;
         }
 
         private bool FindActualSingleSignOnProcesses(out string username, out string email, out string jwt)
@@ -119,9 +119,7 @@ namespace CyvaVio.Authenticator.Desktop
             email = string.Empty;
             jwt = string.Empty;
 
-            var respondingIds = AsyncProcessRespondingTester.RespondingProcessIds();
-
-            foreach (int processId in respondingIds)
+            foreach (int processId in AsyncProcessRespondingTester.RespondingProcessIds())
             {
                 log.LogInfo($"Single sign on process Id {processId} was found to be Responding");
                 if (AsyncProcessRespondingTester.TryGetRespondingProcessData(processId, out username, out email, out jwt))
@@ -377,9 +375,7 @@ namespace CyvaVio.Authenticator.Desktop
         {
             string userKeySuffix = ThisProcessId().ToString(CultureInfo.InvariantCulture);
 
-            DateTime utcNow = DateTime.Now;
-            utcNow = utcNow.ToUniversalTime();
-            long utcTicks = utcNow.Ticks;
+            long utcTicks = DateTime.Now.ToUniversalTime().Ticks;
 
             userData.Set("activelogin-username:" + userKeySuffix, username);
             userData.Set("activelogin-email:" + userKeySuffix, email);

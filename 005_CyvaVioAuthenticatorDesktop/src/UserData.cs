@@ -136,7 +136,7 @@ namespace CyvaVio.Authenticator.Desktop
                 try
                 {
                     var dirInfo = new DirectoryInfo(Path.GetDirectoryName(this.userDataPath));
-                    FileInfo file = (FileInfo)dirInfo.GetFiles(Path.GetFileName(this.userDataPath)).FirstOrDefault();
+                    FileInfo file = dirInfo.GetFiles(Path.GetFileName(this.userDataPath)).FirstOrDefault();
 
                     if (file != null
                         && cachedFileStats.LastWriteTime == file.LastWriteTime
@@ -202,11 +202,11 @@ namespace CyvaVio.Authenticator.Desktop
                         hresult = Marshal.GetHRForException(ioe);
                     }
                     catch { }
-                    if (hresult != -2147024864)
+                    if (hresult != Constants.ERROR_SHARING_VIOLATION)
                     {
                         throw;
                     }
-                    Thread.Sleep(100);
+                    Thread.Sleep(Constants.SharingViolationRetryMilliseconds);
                 }
                 catch (UnauthorizedAccessException)
                 {

@@ -57,10 +57,9 @@ namespace CyvaVio.Authenticator.Desktop
                 }
                 using (StreamReader sr = new StreamReader(response.GetResponseStream()))
                 {
-                    var ser = new JavaScriptSerializer();
                     // The result is the number of array elements. The fields inside each element
                     // are not used.
-                    value = ser.Deserialize<List<Dictionary<string, string>>>(sr.ReadToEnd()).Count;
+                    value = new JavaScriptSerializer().Deserialize<List<Dictionary<string, string>>>(sr.ReadToEnd()).Count;
                     factorsCache[Jwt] = value;
                     return value;
                 }

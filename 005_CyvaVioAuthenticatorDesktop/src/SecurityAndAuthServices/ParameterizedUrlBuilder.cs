@@ -46,11 +46,11 @@ namespace CyvaVio.Authenticator.Desktop.SecurityAndAuthServices
             string GetOsValue(string valueName)
             {
                 string result = null;
-                using (RegistryKey ndpKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion", false))
+                using (RegistryKey currentVersionKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion", false))
                 {
-                    if (ndpKey != null)
+                    if (currentVersionKey != null)
                     {
-                        var value = ndpKey.GetValue(valueName);
+                        var value = currentVersionKey.GetValue(valueName);
                         if (value != null)
                         {
                             result = value.ToString();
